@@ -1,0 +1,12 @@
+namespace Vulpine.Character
+{
+	//Character climbing mode.
+	public enum CharacterClimbMode
+	{
+		/// <summary>
+		/// Wall is the default (0), so an unset climb mode reads as wall climbing.
+		/// </summary>
+		Wall,
+		Pole
+	}
+}

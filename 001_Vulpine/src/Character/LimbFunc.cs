@@ -1,0 +1,34 @@
+namespace Vulpine.Character
+{
+	//Limb function for defining limb ID.
+	public enum LimbFunc
+	{
+		/// <summary>
+		/// Values follow declaration order, so inserting a limb renumbers every later one, Custom
+		/// included.
+		/// </summary>
+		Head,
+		Body,
+		Bicep,
+		Wrist,
+		Hand,
+		Pinky,
+		PinkyTip,
+		RingFinger,
+		RingFingerTip,
+		MiddleFinger,
+		MiddleFingerTip,
+		IndexFinger,
+		IndexFingerTip,
+		Thumb,
+		ThumbTip,
+		Thigh,
+		Calf,
+		Foot,
+		FootTip,
+		Tail,
+		TailTip,
+		Ear,
+		Custom
+	}
+}

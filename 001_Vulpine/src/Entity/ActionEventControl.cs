@@ -1,0 +1,15 @@
+namespace Vulpine.Entity
+{
+    /// <summary>
+    /// Control types for actions events.
+    /// </summary>
+    public enum ActionEventControl
+    {
+        /// <summary>
+        /// Buttons is the default (0) for an unset control.
+        /// </summary>
+        Buttons,
+        AButton,
+        Direction
+    }
+}

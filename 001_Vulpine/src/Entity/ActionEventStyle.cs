@@ -1,0 +1,13 @@
+namespace Vulpine.Entity
+{
+    public enum ActionEventStyle
+    {
+        /// <summary>
+        /// Reflex is the default (0).
+        /// </summary>
+        Reflex,
+        Balance,
+        Combination,
+        TimedLights
+    }
+}

@@ -1,0 +1,11 @@
+namespace Vulpine.Theater
+{
+	public enum CinemaCam
+	{
+		/// <summary>
+		/// Cast is the default (0).
+		/// </summary>
+		Cast,
+		Speaker
+	}
+}

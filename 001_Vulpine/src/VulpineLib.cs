@@ -1,0 +1,14 @@
+namespace Vulpine
+{
+    public enum Direct
+    {
+        Right,
+        Left
+    }
+
+    /// <summary>
+    /// The sender is typed, unlike the framework's EventHandler.
+    /// </summary>
+    public delegate void EventHandler<TSender, TEventArgs>(TSender sender, TEventArgs e);
+    public delegate void VoidEventHandler();
+}
