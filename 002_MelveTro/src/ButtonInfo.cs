@@ -4,9 +4,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Vulpine;
 using Vulpine.Level;
 using Vulpine.Entity;
-using Vulpine.Script;
-using Vulpine.DataSystem;
-using Vulpine.Editor;
 namespace MelveTro
 {
     /// <summary>

@@ -3,16 +3,10 @@ using System.Collections.Generic;
 
 using Vulpine;
 using Vulpine.Level;
-using Vulpine.Audio;
 using Vulpine.Camera;
 using Vulpine.Network;
 using Vulpine.Entity;
-using Vulpine.Entity.Event;
-using Vulpine.Fluid;
-using Vulpine.Intelligence;
-using Vulpine.Value;
 using Vulpine.Character;
-using Vulpine.Change;
 using Vulpine.Animation;
 using Vulpine.Graphics;
 using Vulpine.Mathematics;

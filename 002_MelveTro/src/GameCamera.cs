@@ -6,7 +6,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Vulpine;
 using Vulpine.Entity;
 using Vulpine.Character;
-using Vulpine.DataSystem;
 using Vulpine.Level;
 using Vulpine.Camera;
 namespace MelveTro

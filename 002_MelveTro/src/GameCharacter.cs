@@ -7,10 +7,8 @@ using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
 using Vulpine;
-using Vulpine.Browser;
 using Vulpine.Entity;
 using Vulpine.Character;
-using Vulpine.GameScene;
 
 namespace MelveTro
 {

@@ -11,7 +11,6 @@ using Vulpine.Graphics;
 using Vulpine.Input;
 using Vulpine.Level;
 using Vulpine.Mathematics;
-using Vulpine.UserInterfaces.SimpleGui;
 
 namespace MelveTro
 {

@@ -2,12 +2,10 @@ using System;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Vulpine;
-using Vulpine.Interface;
 using Vulpine.Entity;
 using Vulpine.Character;
 using Vulpine.Input;
 using Vulpine.Mathematics;
-using Vulpine.Item;
 using Vulpine.Level;
 
 namespace MelveTro

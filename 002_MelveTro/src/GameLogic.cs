@@ -7,7 +7,6 @@ using Vulpine.Graphics;
 using Vulpine.Character;
 using Vulpine.Entity;
 using Vulpine.Level;
-using Vulpine.Weapon;
 
 namespace MelveTro
 {

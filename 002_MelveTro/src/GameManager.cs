@@ -11,9 +11,7 @@ using Microsoft.Xna.Framework.Input;
 using Vulpine;
 using Vulpine.Graphics;
 using Vulpine.Character;
-using Vulpine.Weapon;
 using Vulpine.Level;
-using Vulpine.Sound;
 using Vulpine.Input;
 using Vulpine.Entity;
 

@@ -4,7 +4,6 @@ using Microsoft.Xna.Framework.Graphics.PackedVector;
 using Vulpine;
 using Vulpine.Input;
 using Vulpine.Entity;
-using Vulpine.API;
 using Microsoft.Xna.Framework;
 
 namespace MelveTro

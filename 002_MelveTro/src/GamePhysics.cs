@@ -4,7 +4,6 @@ using Microsoft.Xna.Framework;
 using Vulpine;
 using Vulpine.Character;
 using Vulpine.Entity;
-using Vulpine.DataSystem;
 namespace MelveTro
 {
     /// <summary>

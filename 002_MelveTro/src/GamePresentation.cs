@@ -4,13 +4,10 @@ using System.Linq;
 
 using Vulpine;
 using Vulpine.Theater;
-using Vulpine.Move;
 using Vulpine.Entity;
 using Vulpine.Character;
 using Vulpine.Input;
 using Vulpine.Graphics;
-using Vulpine.Effect;
-using Vulpine.Sound;
 
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;

@@ -4,7 +4,6 @@ using System.Linq;
 
 
 using Vulpine;
-using Vulpine.Data;
 using Vulpine.Level;
 using Vulpine.Input;
 using Vulpine.Entity;

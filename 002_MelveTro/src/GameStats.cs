@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Vulpine;
-using Vulpine.Engine;
 using Vulpine.Character;
 using Vulpine.Level;
 using Vulpine.Entity;

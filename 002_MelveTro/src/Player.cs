@@ -8,7 +8,6 @@ using Vulpine.Character;
 using Vulpine.Input;
 using Vulpine.Animation;
 using Vulpine.Level;
-using Vulpine.AI;
 
 namespace MelveTro
 {

@@ -2,10 +2,8 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Vulpine;
 using Vulpine.Entity;
-using Vulpine.GlobalData;
 using Vulpine.Level;
 using Vulpine.Character;
-using Vulpine.Media;
 
 namespace MelveTro
 {

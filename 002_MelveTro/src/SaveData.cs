@@ -12,7 +12,6 @@ using Microsoft.Xna.Framework.Input;
 
 using Vulpine;
 using Vulpine.Character;
-using Vulpine.GlobalData;
 using Vulpine.Input;
 using Vulpine.Entity;
 

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using Vulpine;
 using Vulpine.Theater;
-using Vulpine.Trigonometry;
 using Vulpine.Character;
 using Microsoft.Xna.Framework;
 using Vulpine.Entity;

@@ -3,7 +3,6 @@ using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 using Vulpine;
 using Vulpine.Character;
-using Vulpine.DataSystem;
 namespace MelveTro
 {
     /// <summary>

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Vulpine.Game;
 using Microsoft.Xna.Framework;
 
 namespace Vulpine.Entity

@@ -5,14 +5,11 @@ using System.Diagnostics;
 using Microsoft.Xna.Framework;
 using System.Net.Sockets;
 using Vulpine.Level;
-using Vulpine.Graphic;
-using Vulpine.Audio;
 using Vulpine.Animation;
 using Vulpine.Character;
 using Vulpine;
 using Vulpine.Entity;
-using Vulpine.Emitter;
-using Triangle = Vulpine.Entity.Triangle;
+using Triangle = Vulpine.Triangle;
 
 namespace Vulpine.Entity
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Vulpine.Level;
 using Vulpine.Character;
-using Vulpine.Handlers;
 using Microsoft.Xna.Framework;
 
 namespace Vulpine.Entity

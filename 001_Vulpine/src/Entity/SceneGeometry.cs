@@ -3,7 +3,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Vulpine.Level;
-using Vulpine.Audio;
 
 namespace Vulpine.Entity
 {
