@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework;
 using Vulpine;
+using Range = Vulpine.Range;
 using Vulpine.Camera;
 using Vulpine.Character;
 using Vulpine.Entity;

@@ -68,6 +68,7 @@ namespace MelveTro
         public GameManager()
         {
             graphics = new GraphicsDeviceManager(this);
+            Content.RootDirectory = AppContext.BaseDirectory;
 
             if (GraphicsAdapter.DefaultAdapter.IsWideScreen)
             {
@@ -233,7 +234,7 @@ namespace MelveTro
         {            
             int timeCheck = Data.GetRealTime();
 
-            FilePath = Program.Game.Content.RootDirectory + "\\Content\\";
+            FilePath = Program.Game.Content.RootDirectory + "/Content/";
 
             GameData.LoadSavedData(FilePath);
 

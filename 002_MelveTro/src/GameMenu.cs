@@ -5,6 +5,7 @@ using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Net;
 using Vulpine;
+using Range = Vulpine.Range;
 using Vulpine.Entity;
 using Vulpine.Character;
 using Vulpine.Graphics;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Vulpine;
+using Range = Vulpine.Range;
 using Vulpine.Character;
 using Vulpine.Level;
 using Vulpine.Entity;

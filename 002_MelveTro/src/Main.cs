@@ -144,22 +144,22 @@ namespace MelveTro
         public static void LoadTextures(string FilePath)
         {
 
-            CharacterTextures = TextureAtlas.Load(Program.Game.Content.RootDirectory + "\\Content\\Images\\Character.tex");
+            CharacterTextures = TextureAtlas.Load(Program.Game.Content.RootDirectory + "/Content/Images/Character.tex");
             // Pixel data is copied into a square GPU texture, then the CPU copy is dropped to free
             // memory; Data is null afterwards.
             CharacterTextures.Texture = new Texture2D(Vulpine.Graphics.Render.Device, (int)CharacterTextures.Size, (int)CharacterTextures.Size);
             CharacterTextures.Texture.SetData<uint>(CharacterTextures.Data);
             CharacterTextures.Data = null;
 
-            DirectoryInfo dirInfE = new DirectoryInfo(Program.Game.Content.RootDirectory + "\\Content\\Images\\Textures");
+            DirectoryInfo dirInfE = new DirectoryInfo(Program.Game.Content.RootDirectory + "/Content/Images/Textures");
             foreach (FileInfo file in dirInfE.GetFiles())
                 AddTexture(file, Textures);
 
-            dirInfE = new DirectoryInfo(Program.Game.Content.RootDirectory + "\\Content\\Images\\Objects");
+            dirInfE = new DirectoryInfo(Program.Game.Content.RootDirectory + "/Content/Images/Objects");
             foreach (FileInfo file in dirInfE.GetFiles())
                 AddTexture(file, Textures);
 
-            dirInfE = new DirectoryInfo(Program.Game.Content.RootDirectory + "\\Content\\Images\\Interface");
+            dirInfE = new DirectoryInfo(Program.Game.Content.RootDirectory + "/Content/Images/Interface");
             foreach (FileInfo file in dirInfE.GetFiles())
                 AddTexture(file, InterfaceTextures);
 

@@ -98,7 +98,7 @@ namespace MelveTro
         public static void LoadSavedData(string filePath)
         {
             // filePath is joined by plain string concatenation, so it must end with a separator.
-            string saveDataPath = filePath + @"Data\Settings.dat";
+            string saveDataPath = filePath + "Data/Settings.dat";
 
             // A missing file falls back to default settings instead of failing.
             if (System.IO.File.Exists(saveDataPath))
