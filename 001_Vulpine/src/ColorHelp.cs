@@ -44,7 +44,7 @@ namespace Vulpine
                 Mix(color.Light, Color.White, .2f));
         }
 
-        public static ColorSet Shine(Color color)
+        public static ColorSet Shine(this Color color)
         {
             return Shine(new ColorSet(color, color));
         }

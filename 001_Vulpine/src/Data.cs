@@ -450,7 +450,7 @@ namespace Vulpine
                 return true;
             return false;
         }
-        public static bool DirectionMatch(Vector3 dirA, Vector3 dirB)
+        public static bool DirectionMatch(this Vector3 dirA, Vector3 dirB)
         {
             if (dirA.X * dirB.X >= 0f && dirA.Y * dirB.Y >= 0f &&
                 dirA.Z * dirB.Z >= 0f)
@@ -494,7 +494,7 @@ namespace Vulpine
         /// <summary>
         /// A zero-length v with a nonzero l divides by zero and yields NaN components.
         /// </summary>
-        public static Vector3 SetLength(Vector3 v, float l)
+        public static Vector3 SetLength(this Vector3 v, float l)
         {
             if (l == 0f)
                 return Vector3.Zero;

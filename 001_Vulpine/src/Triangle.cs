@@ -58,6 +58,14 @@ namespace Vulpine
         }
 
         /// <summary>
+        /// Detects whether the given ray hits this triangle.
+        /// </summary>
+        public bool CollideRay(Ray ray)
+        {
+            return Collide.RayTriangle(ray, this);
+        }
+
+        /// <summary>
         /// Get the halfway point between the triangle's points.
         /// </summary>
         public Vector3 Center

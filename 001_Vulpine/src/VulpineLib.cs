@@ -3,7 +3,8 @@ namespace Vulpine
     public enum Direct
     {
         Right,
-        Left
+        Left,
+        left = Left
     }
 
     /// <summary>

@@ -72,7 +72,7 @@ namespace MelveTro
 
 		public static ControlMode KeyboardMode = ControlMode.Player;
 
-		public enum ControlMode { Player, Camera }
+		public enum ControlMode { Player, Camera, Left }
 
 		#endregion
 
@@ -452,6 +452,32 @@ namespace MelveTro
 			return pathNodes;
 		}
 
+		/// <summary>
+		/// Called for each level as it is loaded. Rebuilds the navigation lines that
+		/// DrawNavigationLines draws: each path node's edges in its own color and a white link
+		/// between the centers of connected nodes.
+		/// </summary>
+		public static void LoadScene(Scene scene)
+		{
+			nodeLines.Clear();
+			nodeLinkLines.Clear();
+
+			foreach (PathNode node in scene.PathNodes)
+			{
+				foreach (Line line in node.Lines)
+				{
+					nodeLines.Add(new VertexPositionColor(line.P1, node.IdentificationColor));
+					nodeLines.Add(new VertexPositionColor(line.P2, node.IdentificationColor));
+				}
+
+				foreach (PathConnection connection in node.Connections)
+				{
+					nodeLinkLines.Add(new VertexPositionColor(node.Center, Color.White));
+					nodeLinkLines.Add(new VertexPositionColor(connection.Node.Center, Color.White));
+				}
+			}
+		}
+
 		static void DrawNavigationLines()
 		{
 			if (!IsPathRendering)
@@ -785,6 +811,22 @@ namespace MelveTro
 			{
 				Render.BasicDrawLine(line.P1, line.P2, ColorHelp.Mix(Color.Orange, Color.Red, GamePresentation.FlashPercent));
 			}
+		}
+
+		/// <summary>
+		/// Draws the scene's debug lines: the navigation mesh, or the level's ledges when path
+		/// rendering is off, then the recorded error lines.
+		/// </summary>
+		public static void RenderDebugScene()
+		{
+			if (DebugDrawSet == 0 || !IsDebugEnabled)
+				return;
+
+			DrawNavigationLines();
+			DrawLedges();
+
+			foreach (KeyValuePair<Line, Color> errorLine in errorLines)
+				Render.BasicDrawLine(errorLine.Key, errorLine.Value);
 		}
 
 		public static void RenderGeneralDebugScene()
@@ -1180,6 +1222,41 @@ namespace MelveTro
 			{
 				Game.ChangeResolution(1440, 900);
 			}
+		}
+
+		/// <summary>
+		/// Debug keys: F2 cycles the debug drawing set, F4 the keyboard mode, F6 switches path
+		/// rendering, F7 the character the camera follows, F8 the camera lock, F9 adds player two,
+		/// F10 hosts and F11 joins a game. In camera mode the debug camera is updated.
+		/// </summary>
+		public static void UpdateInput()
+		{
+			if (KeyPressed(Keys.F2))
+				DebugDrawSet = (DebugDrawSet + 1) % 3;
+
+			if (KeyPressed(Keys.F4))
+				KeyboardMode = (ControlMode)(((int)KeyboardMode + 1) % 3);
+
+			if (KeyPressed(Keys.F6))
+				IsPathRendering = !IsPathRendering;
+
+			if (KeyPressed(Keys.F7))
+				IsCameraSwitched = !IsCameraSwitched;
+
+			if (KeyPressed(Keys.F8))
+				GameManager.CameraLocked = !GameManager.CameraLocked;
+
+			if (KeyPressed(Keys.F9) && GameManager.InGame)
+				AddPlayer(Microsoft.Xna.Framework.PlayerIndex.Two);
+
+			if (KeyPressed(Keys.F10))
+				HostGame();
+
+			if (KeyPressed(Keys.F11))
+				JoinGame();
+
+			if (KeyboardMode == ControlMode.Camera && GameManager.InGame)
+				UpdateDebugCamera();
 		}
 
 	}

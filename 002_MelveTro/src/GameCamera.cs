@@ -78,6 +78,36 @@ namespace MelveTro
 
         }
         /// <summary>
+        /// Per-frame camera step. Keeps the view volume holding the followed character (the
+        /// default one when none does), then aims: the tutorial framing, every fighter in
+        /// Battle, or the followed character (CustomCameraTarget, else the player) from
+        /// targetDistance back, led by its motion. It then eases there and refreshes the view.
+        /// </summary>
+        public static void UpdateCamera()
+        {
+            if (IsCameraDisabled)
+                return;
+
+            Scene scene = GameManager.Player.Scene;
+            Character target = CustomCameraTarget ?? GameManager.Player.Character;
+
+            if (CurrentVolume == null || CurrentVolume == defaultVolume || !CurrentVolume.Contains(target.Position))
+                CurrentVolume = scene.ViewVolumes.Find(v => v.Contains(target.Position)) ?? defaultVolume;
+
+            if (CustomCameraTarget == null && GameSession.Mode == GameMode.Tutorial)
+                HardcodeTutorialCam();
+            else if (CustomCameraTarget == null && GameSession.Mode == GameMode.Battle)
+                ShareCam(scene);
+            else
+            {
+                TargetCam(target);
+                targetPosition = target.PositionDrawn + cameraOffset - Camera.Dir * targetDistance;
+            }
+
+            TransitionCamera();
+            Camera.GetUpdatedViewMatrix();
+        }
+        /// <summary>
         /// Eases the camera toward the target position, angles and distance each frame; for the
         /// first 200 ms after PrepareCamera it snaps straight to them instead.
         /// </summary>

@@ -72,7 +72,7 @@ namespace MelveTro
                     {
                         if (!noClimb)
                         {
-                            Vector3 p = levelRail.NearestPoint(ent.Position, ref ind);
+                            Vector3 p = levelRail.NearestPoint(ent.Position, out ind);
                             Line l = levelRail.GetLine(ind);
                             Vector3 railDir = l.GetDirection();
                             bool sideways = GameWorld.IsPoleBar(railDir);
@@ -146,7 +146,7 @@ namespace MelveTro
         private static bool CheckTrack(Character ent, LevelRail rail)
         {
             int pointIndex = 0;
-            Vector3 p = rail.NearestPoint(ent.Position, ref pointIndex);
+            Vector3 p = rail.NearestPoint(ent.Position, out pointIndex);
             // per is the distance from the segment start over the segment length. It is stored
             // unclamped as the ride fraction.
             float per = Data.Percentage(Vector3.Distance(p, (Vector3)rail.Points[pointIndex]), Vector3.Distance((Vector3)rail.Points[pointIndex], (Vector3)rail.Points[pointIndex + 1]));
@@ -412,6 +412,23 @@ namespace MelveTro
             finalPosition = BoundCollision(scene.Level, origin, finalPosition, eRadius);
 
             return finalPosition;
+        }
+
+        /// <summary>
+        /// Keeps the ellipsoid inside the level's scaled bound on the sides (X and Z). A move
+        /// that would leave it stops at the edge, or where it started if it was already outside,
+        /// so it can walk back in. Below and above stay open, so ring-outs still fall.
+        /// </summary>
+        private static Vector3 BoundCollision(Vulpine.Level.Level level, Vector3 origin, Vector3 destination, Vector3 eRadius)
+        {
+            Cube bound = level.Bound;
+
+            destination.X = Math.Max(destination.X, Math.Min(origin.X, bound.Left + eRadius.X));
+            destination.X = Math.Min(destination.X, Math.Max(origin.X, bound.Right - eRadius.X));
+            destination.Z = Math.Max(destination.Z, Math.Min(origin.Z, bound.Far + eRadius.Z));
+            destination.Z = Math.Min(destination.Z, Math.Max(origin.Z, bound.Near - eRadius.Z));
+
+            return destination;
         }
 
         /// <summary>

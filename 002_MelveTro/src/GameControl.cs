@@ -521,7 +521,7 @@ namespace MelveTro
             {
                 //wall climb
                 {
-                    List<LevelPolygon> colliders = scene.GetPotentialColliders(GameCollision.colliders, Cube.GetCube(ent.CollidePack.ClimbTriangle.Value), true);
+                    List<LevelPolygon> colliders = scene.GetPotentialColliders(GameCollision.colliders, Cube.GetCube(ent.CollidePack.ClimbTriangle.Value), true, false);
 
                     ent.CollidePack.ClimbTriangle.Value.NearestPointOnLine(ent.Position);
 

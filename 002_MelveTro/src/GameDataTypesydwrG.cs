@@ -37,7 +37,9 @@ namespace MelveTro
         Adventure,
         Battle,
         Tutorial,
-        Intro
+        Intro,
+        Epic,
+        Fighting
     }
 
     public enum TechniqueAttack
@@ -72,7 +74,8 @@ namespace MelveTro
     public enum BotStrategy
     {
         Assualt,
-        Linger
+        Linger,
+        Adjacent
     }
 
     public enum GameDifficulty
@@ -118,7 +121,8 @@ namespace MelveTro
     public enum FadeState
     {
         FadeOut,
-        FadeIn
+        FadeIn,
+        NoFade
     }
 
     public enum FadeSpeed

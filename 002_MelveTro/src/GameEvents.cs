@@ -765,6 +765,44 @@ namespace MelveTro
             ent.EventManager.EventInstructionStartTime = time;
 
         }
+        /// <summary>
+        /// Reads the character's controller against the shown prompt. The right input inside the
+        /// MinSuccess..MaxSuccess window moves to the next prompt of TargetButtonList and, after
+        /// the last one, sets HasResult and fires Success (the act takes its success course). A
+        /// wrong input, a right one outside the window, or the prompt expiring sets HasEnded, so
+        /// the act plays on its failure course.
+        /// </summary>
+        static void UpdateActionEvent(Character ent)
+        {
+            ActionEventInfo info = ent.EventManager.ActActionEventInfo;
+            if (info.HasResult || info.HasEnded)
+                return;
+
+            int time = Data.GetTime();
+            int elapsed = time - info.StartTime;
+            EventButtonID target = (EventButtonID)ent.EventManager.TargetButtonID;
+            // Stick controls read the stick for the four direction prompts; button controls read
+            // the buttons.
+            bool directions = info.Control != ActionEventControl.Button && IsEventButtonDirection((int)target);
+            bool isSuccess = GetIsEventSuccess(ent.Control, target, directions);
+
+            if (isSuccess && elapsed >= info.MinSuccess && elapsed <= info.MaxSuccess)
+            {
+                ent.EventManager.TargetButtonIndex++;
+                if (ent.EventManager.TargetButtonIndex >= ent.EventManager.TargetButtonList.Count)
+                {
+                    info.HasResult = true;
+                    info.TriggerSuccessEvent(time, ent);
+                }
+            }
+            else if (isSuccess || GetIsEventFailure(ent.Control, target, directions) || time > info.ExpirationTime)
+            {
+                info.HasEnded = true;
+            }
+            // The button hint is shown only until the first prompt has an outcome.
+            if (info.HasResult || info.HasEnded)
+                IsFirstEvent = false;
+        }
         public static void UpdateEvent(Character ent)
         {
             //Cancel

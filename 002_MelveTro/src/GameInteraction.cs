@@ -454,7 +454,7 @@ namespace MelveTro
                 }
 
                 // The bound is taken from the held object whether it is a weapon or a character.
-                Cube cube = GetZDistanceWeaponBound(ent.HoldingObject);
+                Cube cube = GetZDistanceWeaponBound((Entity)ent.HoldingObject);
                 // Clashes are checked first, so two clashing weapons never deal damage to their
                 // holders.
                 if (CheckWeaponClash(ent, enemy))

@@ -604,7 +604,7 @@ namespace MelveTro
 
                 if (Player.Scene != null)
                 {
-                    if (Debug.IsDebugEnabled && Debug.KeyboardMode == KeyboardMode.Left && Player.Scene.Characters.Count > 1)
+                    if (Debug.IsDebugEnabled && Debug.KeyboardMode == Debug.ControlMode.Left && Player.Scene.Characters.Count > 1)
                     {
                         // Picks whichever of the first two characters isn't the player's, so the
                         // keyboard drives the other one.

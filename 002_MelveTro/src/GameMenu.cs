@@ -18,6 +18,10 @@ namespace MelveTro
 {
     public static class GameMenu
     {
+        /// <summary>
+        /// Height of the fixed interface space; its width is StandardHeight times the aspect ratio.
+        /// </summary>
+        public const float StandardHeight = 768;
         private static bool isPaused;
         private static List<InterfaceButtonText> buttonText = new List<InterfaceButtonText>(2);
         private static bool isPauseAlphaEnabled;

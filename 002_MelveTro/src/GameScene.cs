@@ -22,6 +22,12 @@ namespace MelveTro
             scene.Level = level;
             GameManager.ScaleAndBoundLevel(level, scale);
 
+            // The level's polygons are one geometry entry, bounded by the scaled level bound, so
+            // Scene.GetPotentialColliders finds them.
+            SceneGeometry geometry = new SceneGeometry(level.Polygons, null, false);
+            geometry.Bound = level.Bound;
+            scene.Geometry.Add(geometry);
+
             if (pathfindingEnabled)
             {
                 Debug.GenerationTime = Vulpine.Data.GetRealTime();
@@ -32,6 +38,53 @@ namespace MelveTro
             Debug.IsPathfindingEnabled = pathfindingEnabled;
 
             return scene;
+        }
+
+        /// <summary>
+        /// One simulation step of the scene. Obstacles move first and the view decides who is on
+        /// screen (hidden enemies seen are activated). Scripted events then set processes and
+        /// path velocities; each character applies last step's hits and its state, reads its
+        /// controls, gets physics and collides. Hits are checked on the moved characters, then
+        /// every character is animated (sound last), and weapons follow the posed limbs.
+        /// </summary>
+        public static void UpdateScene(Scene scene)
+        {
+            float delta = GameManager.Delta;
+
+            GameCollision.UpdateObstacles(scene);
+
+            frustum.Matrix = GameCamera.Camera.ViewMatrix * GameManager.GetProjection();
+            foreach (Character ent in scene.Characters)
+            {
+                ent.InFrustum = frustum.Intersects(ent.Bound.ToBoundingBox());
+                if (ent.InFrustum && !ent.BotInfo.IsActivated && ent.BotInfo.ActivationType == BotActivationType.Free)
+                    ActivateEnemy(ent);
+            }
+
+            GameEvents.UpdateEvents(scene);
+
+            foreach (Character ent in scene.Characters)
+            {
+                GameCharacter.UpdateCharacter(ent, scene);
+                GameControl.ProcessControls(ent, scene, delta);
+                GamePhysics.UpdatePhysics(ent);
+                GameCollision.UpdateCollision(ent);
+            }
+
+            GameInteraction.PrepareInteraction(scene.Characters);
+            foreach (Character ent in scene.Characters)
+                GameInteraction.CheckInteraction(ent, scene);
+
+            foreach (Character ent in scene.Characters)
+            {
+                GameAnimate.UpdateAnimation(ent, scene, delta);
+                GameAnimate.FinalizeAnimation(ent, delta);
+                GameSound.UpdatePlayerSound(ent);
+            }
+            GameAnimate.UpdateAnimationFrameRate();
+
+            foreach (Weapon weapon in scene.Weapons)
+                GameObjects.UpdateWeapon(weapon, scene, delta);
         }
 
         public static Scene GetScene(string levelName, float scale, bool pathfindingEnabled)

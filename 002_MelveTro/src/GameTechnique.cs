@@ -244,7 +244,7 @@ namespace MelveTro
         public static void BeginTechnique(Character ent, Character enemy)
         {
             // TechniqueID must be a valid key into TechniqueSet.
-            Technique technique = ent.TechniqueSet[ent.AttackManager.TechniqueID];
+            Technique technique = ent.TechniqueSet[(int)ent.AttackManager.TechniqueID];
             int techniqueID = technique.ID;
 
             // Tests for alt techniques

@@ -109,9 +109,9 @@ namespace MelveTro
             BattleCharacterCollection.Add(new CharacterInfo("Brutus", "Brutus.chr", AnimationSet.Brutus, AttackSet.Brutus, StatSet.Brutus));
             BattleCharacterCollection.Add(new CharacterInfo("Karina", "Karina.chr", AnimationSet.Karina, AttackSet.Karina, StatSet.Karina));
 
-            ColorSet fillSet1 = new ColorSet(Color.CornflowerBlue, new Color(200, 200, 200)).Alpha(180);
+            ColorSet fillSet1 = ColorHelp.Alpha(new ColorSet(Color.CornflowerBlue, new Color(200, 200, 200)), 180);
             ColorSet fillSet1B = new ColorSet(Color.Blue, Color.White);
-            ColorSet fillSet2 = new ColorSet(Color.Black, new Color(50, 50, 50)).Alpha(180);
+            ColorSet fillSet2 = ColorHelp.Alpha(new ColorSet(Color.Black, new Color(50, 50, 50)), 180);
             ColorSet fillSet2B = new ColorSet(Color.Black, Color.CornflowerBlue);
 
             // List order defines LevelId values passed to GetLevelFile.

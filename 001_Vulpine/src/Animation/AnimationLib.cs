@@ -14,7 +14,10 @@ namespace Vulpine.Animation
         Normal,
         Sad,
         Mad,
-        Happy
+        Happy,
+        Frown,
+        Smile,
+        Glad = Happy
     }
     /// <summary>
     /// Pupil direction of eye parts
@@ -31,7 +34,13 @@ namespace Vulpine.Animation
         TopForward,
         TopBack,
         TopCenter,
-        Center
+        Center,
+        /// <summary>
+        /// Expression.GetPupilCoord gives no offset for None and throws for Right and SlightLeft.
+        /// </summary>
+        None,
+        Right,
+        SlightLeft
     }
     [Serializable]
     public enum FrameAttackStage

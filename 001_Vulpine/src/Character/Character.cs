@@ -202,6 +202,10 @@ namespace Vulpine.Character {
 			set { if(isDiving != value)isDiving = value; }
 		}
 		public bool IsDying { get { return IsFainted && Status.Sp <= 0f && Status.Hp <= 0f; } }
+		/// <summary>
+		/// The speed of TrueVelocity, the movement actually made.
+		/// </summary>
+		public float TrueSpeed { get { return TrueVelocity.Length(); } }
 		public CharacterAnimation AnimationID { get { return animationID; } }
 		[ContentSerializerIgnore] public Animation.Animation Animation { get { return AnimationManager.Animation; } }
 		public bool IsDirectLeft {

@@ -15,6 +15,15 @@ namespace Vulpine.Character
         LedgeLatch,
         LedgeClimb,
         Damage,
-        Dodge
+        Dodge,
+        Attacking = Attack,
+        Jumping = Jump,
+        WallJumping = WallJump,
+        Defending = Defend,
+        Pickup = ObjectPickup,
+        GetUpping = Getup,
+        LedgeLatching = LedgeLatch,
+        LedgeClimbing = LedgeClimb,
+        Dodging = Dodge
     }
 }

@@ -8,6 +8,10 @@ namespace Vulpine.Character
 		/// </summary>
 		Auto,
 		Basic,
-		Tumble
+		Tumble,
+		Bounce,
+		Fall,
+		Slip,
+		Thrown
 	}
 }

@@ -8,6 +8,11 @@ namespace Vulpine.Character
 		/// </summary>
 		None,
 		Soft,
-		Hard
+		Hard,
+		Tumble,
+		/// <summary>
+		/// The ordinary landing GameCharacter sets when the impact is not hard.
+		/// </summary>
+		Normal = Soft
 	}
 }

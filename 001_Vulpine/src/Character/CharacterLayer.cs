@@ -23,6 +23,7 @@ namespace Vulpine.Character
 		BackArmInFront,
 		BackArmExtendedBack,
 		BackArmInFrontOfBody,
-		ArmsBehindBody
+		ArmsBehindBody,
+		Normal = Standard
 	}
 }

@@ -7,6 +7,18 @@ namespace Vulpine.Character
     {
         Human,
         Netural,
-        Enemy
+        Enemy,
+        Disabled,
+        /// <summary>
+        /// Names the callers use for the types above. Enemy covers every character that
+        /// GameIntelligence.UpdateEnemies drives: loaded enemies, battle bots and a departed
+        /// gamer's character.
+        /// </summary>
+        Player = Human,
+        Computer = Netural,
+        AI = Enemy,
+        Controlled = Enemy,
+        Null = Enemy,
+        Automatic = Enemy
     }
 }

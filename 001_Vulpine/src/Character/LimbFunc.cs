@@ -29,6 +29,15 @@ namespace Vulpine.Character
 		Tail,
 		TailTip,
 		Ear,
-		Custom
+		Custom,
+		WeaponBasic,
+		RightArmPosition,
+		LeftArmPosition,
+		ArmsLength,
+		ArmsCollapse,
+		/// <summary>
+		/// Shares value 0 with Head: attachments keep an AttachFunc in Function, whose None is 0.
+		/// </summary>
+		None = 0
 	}
 }

@@ -8,6 +8,12 @@ namespace Vulpine.Character
 		/// Limb is the default (0).
 		/// </summary>
 		Limb,
-		Attachment
+		Attachment,
+		/// <summary>
+		/// Names the callers use for bone limbs (value 0): they take angles, attack and are hit.
+		/// </summary>
+		Skeleton = Limb,
+		Automatic = Limb,
+		Simple = Limb
 	}
 }

@@ -10,6 +10,10 @@ namespace Vulpine.Entity
         /// </summary>
         Buttons,
         AButton,
-        Direction
+        Direction,
+        Generic,
+        LeftStick,
+        Button = Buttons,
+        Directions = Direction
     }
 }

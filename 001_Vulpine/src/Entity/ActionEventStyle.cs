@@ -8,6 +8,16 @@ namespace Vulpine.Entity
         Reflex,
         Balance,
         Combination,
-        TimedLights
+        TimedLights,
+        Arrow,
+        /// <summary>
+        /// Names the callers use for the styles above: GamePresentation draws a single prompt for
+        /// Button, a bar for Bar and a row of prompts for MultiButton.
+        /// </summary>
+        Button = Reflex,
+        Dodge = Reflex,
+        Bar = Balance,
+        MultiButton = Combination,
+        EvadeCombo = Combination
     }
 }

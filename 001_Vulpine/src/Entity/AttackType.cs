@@ -8,6 +8,20 @@ namespace Vulpine.Entity
 		Light,
 		Standard,
 		Strong,
-        Special
+        Special,
+		/// <summary>
+		/// Outside the tier order above; no attack in GameStats is given this type.
+		/// </summary>
+		Basic,
+		/// <summary>
+		/// Names the callers use for the tiers above.
+		/// </summary>
+		Heavy = Strong,
+		SpecialMove = Special,
+		Technique = Special,
+		LightSwing = Light,
+		Swing = Standard,
+		StrongSwing = Strong,
+		Long = Strong
 	}
 }

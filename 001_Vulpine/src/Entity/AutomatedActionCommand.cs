@@ -14,6 +14,8 @@ namespace Vulpine.Entity
         Throw,
         Dodge,
         Retreat,
-        Pickup
+        Pickup,
+        Technique,
+        Wait
     }
 }

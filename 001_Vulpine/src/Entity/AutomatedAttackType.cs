@@ -12,6 +12,17 @@ namespace Vulpine.Entity
 		AirAttack,
 		SpecialAttack,
 		StandardTechnique,
-        StandardTechniqueB
+        StandardTechniqueB,
+		/// <summary>
+		/// Names GameIntelligence's Attempt* methods pass, one per member above.
+		/// </summary>
+		Light = LightAttack,
+		Standard = StandardAttack,
+		StrongA = StrongAttack,
+		StrongB = StrongAttackB,
+		Jump = AirAttack,
+		Special = SpecialAttack,
+		Pickup = StandardTechnique,
+		PickupB = StandardTechniqueB
 	}
 }

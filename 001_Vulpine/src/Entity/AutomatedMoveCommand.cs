@@ -9,6 +9,8 @@ namespace Vulpine.Entity
 		/// FollowTarget is the default (0) directive.
 		/// </summary>
 		FollowTarget,
-		FollowDestination
+		FollowDestination,
+		Follow = FollowTarget,
+		Destination = FollowDestination
 	}
 }

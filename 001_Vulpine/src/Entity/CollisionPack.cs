@@ -152,7 +152,7 @@ namespace Vulpine.Entity
         int fallStartTimeStamp;
 
         public delegate void HitGroundEventHandler(object sender, float impact);
-        public event HitGroundEventHandler HitGroundEvent;
+        public event Vulpine.Entity.HitGroundEventHandler HitGroundEvent;
         protected virtual void OnHitGround(object sender, float impact)
         {
             if (HitGroundEvent != null)

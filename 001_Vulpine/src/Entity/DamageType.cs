@@ -9,6 +9,17 @@ namespace Vulpine.Entity
 		/// </summary>
 		Light,
 		Standard,
-		Strong
+		Strong,
+		Severe,
+		Attack,
+		Hostile,
+		Impact,
+		HeavyImpact,
+		Smash,
+		/// <summary>
+		/// Names the callers use for the tiers above.
+		/// </summary>
+		Medium = Standard,
+		Heavy = Strong
 	}
 }

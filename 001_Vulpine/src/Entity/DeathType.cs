@@ -7,6 +7,8 @@ namespace Vulpine.Entity
         /// Knockout is the default (0).
         /// </summary>
         Knockout,
-        Fall
+        Fall,
+        None,
+        FellOutOfBounds = Fall
     }
 }

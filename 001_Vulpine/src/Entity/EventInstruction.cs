@@ -29,6 +29,20 @@ namespace Vulpine.Entity
             Type = type;
         }
         /// <summary>
+        /// A hit that carries no damage and is not from behind.
+        /// </summary>
+        public DamagePack(Vector3? vel, DamageType type, SubtractionType subType)
+            : this(vel, type, subType, 0f)
+        {
+        }
+        /// <summary>
+        /// A hit that is not from behind.
+        /// </summary>
+        public DamagePack(Vector3? vel, DamageType type, SubtractionType subType, float dmg)
+            : this(vel, type, subType, dmg, false)
+        {
+        }
+        /// <summary>
         /// Runs the basic constructor first, then adds the attacker.
         /// </summary>
         public DamagePack(object attacker, Vector3? vel, DamageType type, SubtractionType subType, float dmg, bool isBackHit)

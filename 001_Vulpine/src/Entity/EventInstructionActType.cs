@@ -7,6 +7,14 @@ namespace Vulpine.Entity
         /// </summary>
         Technique,
         ActionEvent,
-        Instruction
+        Instruction,
+        Sleep,
+        /// <summary>
+        /// Names the callers use for the types above: GameTechnique's acts, GameEvents' prompted
+        /// action events and its plain scripted jump.
+        /// </summary>
+        Normal = Technique,
+        HardImpose = ActionEvent,
+        SoftImpose = Instruction
     }
 }

@@ -10,6 +10,8 @@ namespace Vulpine.Entity
         /// </summary>
         Left,
         Right,
-        Ambidextrous
+        Ambidextrous,
+        Weapon,
+        Both = Ambidextrous
     }
 }

@@ -9,6 +9,15 @@ namespace Vulpine.Entity
 		/// </summary>
 		Basic,
 		Grabbed,
-		BackGrabbed
+		BackGrabbed,
+		HardPosition,
+		/// <summary>
+		/// Names the callers use for the styles above: held in front of or behind the reference
+		/// character (GameInteraction.GetGrabPosition).
+		/// </summary>
+		HoldForward = Grabbed,
+		ObjectGrabbed = Grabbed,
+		HoldBack = BackGrabbed,
+		ObjectGrabbedRight = BackGrabbed
 	}
 }

@@ -11,6 +11,7 @@ namespace Vulpine.Entity
         None,
         Twig,
         Whip,
-        Boulder
+        Boulder,
+        Cardboard
     }
 }

@@ -9,6 +9,19 @@ namespace Vulpine.Entity
 		Attack,
 		Thrown,
 		Fall,
-        Manual
+        Manual,
+		Death,
+		All,
+		HPOnly,
+		Percentage,
+		/// <summary>
+		/// Names the callers use for the types above.
+		/// </summary>
+		Damage = Attack,
+		Normal = Attack,
+		ElementDamage = Attack,
+		Throw = Thrown,
+		FallBroken = Fall,
+		Mechanic = Manual
 	}
 }

@@ -9,6 +9,11 @@ namespace Vulpine.Entity
         /// Light is the default (0).
         /// </summary>
         Light,
-        LightForward
+        LightForward,
+        /// <summary>
+        /// Names GameControl sets for the light technique and its forward variant.
+        /// </summary>
+        Whirlwind = Light,
+        Abeshuuraniky = LightForward
     }
 }

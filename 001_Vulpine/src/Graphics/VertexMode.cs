@@ -6,6 +6,15 @@ namespace Vulpine.Graphics
         /// General is the default (0).
         /// </summary>
         General,
-        Basic
+        Basic,
+        /// <summary>
+        /// Names the callers use: Render.SetMode picks the lit Vertex declaration for General and
+        /// VertexPositionColor for Basic.
+        /// </summary>
+        LightShadow = General,
+        Polygons = General,
+        Default = General,
+        TF = General,
+        Lines = Basic
     }
 }

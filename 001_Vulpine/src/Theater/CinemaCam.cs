@@ -6,6 +6,7 @@ namespace Vulpine.Theater
 		/// Cast is the default (0).
 		/// </summary>
 		Cast,
-		Speaker
+		Speaker,
+		ActiveEntities
 	}
 }

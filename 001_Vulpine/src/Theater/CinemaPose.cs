@@ -20,6 +20,41 @@ namespace Vulpine.Theater
         Presto,
         TurnedThreat,
         Empathy,
-        Thinking
+        Thinking,
+        Shout,
+        Upright,
+        FrontPaws,
+        ErellBack,
+        Look,
+        Slump,
+        Shy,
+        PawDig,
+        ActEnd,
+        Hurt,
+        Push,
+        Sit,
+        SkyPull,
+        ThroughtfulSlump,
+        ToErell,
+        Turns,
+        /// <summary>
+        /// Names from here on are other names for members above and share their values; Null is
+        /// Default, and each name Main registers a pose under is the pose whose animation it loads.
+        /// </summary>
+        Null = Default,
+        Stand = Standing,
+        Paw_Dig = PawDig,
+        Masterming = Mastermind,
+        Disappointed = Tired,
+        Lax = Relax,
+        ThoughtActive = Thinking,
+        ExertedPresence = ClearThroat,
+        DefeatedSad = Defeated,
+        DefeatedBlank = DefeatedStare,
+        DefeatedAngry = DefeatedCough,
+        DefeatedCocky = DefeatedThreat,
+        Magic = Presto,
+        DefeatedCalm = TurnedThreat,
+        ThoughtSad = Empathy
     }
 }

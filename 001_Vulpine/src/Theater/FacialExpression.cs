@@ -16,6 +16,27 @@ namespace Vulpine.Theater
         Joyed,
         Annoyed,
         Whimper,
-        AnnoyedAway
+        AnnoyedAway,
+        Calm,
+        Neutral,
+        Angry,
+        Blank,
+        FakeEmpathy,
+        FakeShock,
+        FakeHurt,
+        FakeThreat,
+        Eyes,
+        SlightSmile,
+        Eyes_BrowLooking,
+        Grin,
+        Teeth,
+        WhiskerPull,
+        Reluctant,
+        Yawn,
+        AngryBrow,
+        /// <summary>
+        /// Null is another name for Default (0), the value of an unset expression.
+        /// </summary>
+        Null = Default
     }
 }

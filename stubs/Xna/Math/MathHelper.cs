@@ -12,10 +12,6 @@ namespace Microsoft.Xna.Framework
         public const float Pi = MathF.PI;
         /// <summary>Two times Pi.</summary>
         public const float TwoPi = MathF.PI * 2f;
-        /// <summary>Pi over two.</summary>
-        public const float PiOver2 = MathF.PI / 2f;
-        /// <summary>Pi over four.</summary>
-        public const float PiOver4 = MathF.PI / 4f;
 
         /// <summary>Restricts a value to the range min..max.</summary>
         public static float Clamp(float value, float min, float max)
@@ -49,11 +45,6 @@ namespace Microsoft.Xna.Framework
             return Math.Min(value1, value2);
         }
 
-        /// <summary>The greater of two values.</summary>
-        public static float Max(float value1, float value2)
-        {
-            return Math.Max(value1, value2);
-        }
 
         /// <summary>Degrees to radians.</summary>
         public static float ToRadians(float degrees)

@@ -4,7 +4,6 @@ using System;
 using System.Globalization;
 using NVector2 = System.Numerics.Vector2;
 using NVector3 = System.Numerics.Vector3;
-using NVector4 = System.Numerics.Vector4;
 
 namespace Microsoft.Xna.Framework
 {
@@ -19,8 +18,6 @@ namespace Microsoft.Xna.Framework
 
         /// <summary>Creates a vector from its components.</summary>
         public Vector2(float x, float y) { X = x; Y = y; }
-        /// <summary>Creates a vector with both components set to value.</summary>
-        public Vector2(float value) { X = value; Y = value; }
 
         /// <summary>(0, 0).</summary>
         public static Vector2 Zero => new Vector2(0f, 0f);
@@ -36,10 +33,6 @@ namespace Microsoft.Xna.Framework
 
         /// <summary>Length of the vector.</summary>
         public float Length() { return MathF.Sqrt(X * X + Y * Y); }
-        /// <summary>Squared length of the vector.</summary>
-        public float LengthSquared() { return X * X + Y * Y; }
-        /// <summary>Scales this vector to unit length.</summary>
-        public void Normalize() { this = Normalize(this); }
 
         /// <summary>Unit vector in the same direction.</summary>
         public static Vector2 Normalize(Vector2 value) { float l = value.Length(); return new Vector2(value.X / l, value.Y / l); }
@@ -47,12 +40,6 @@ namespace Microsoft.Xna.Framework
         public static float Dot(Vector2 a, Vector2 b) { return a.X * b.X + a.Y * b.Y; }
         /// <summary>Distance between two points.</summary>
         public static float Distance(Vector2 a, Vector2 b) { return (a - b).Length(); }
-        /// <summary>Distance squared between two points.</summary>
-        public static float DistanceSquared(Vector2 a, Vector2 b) { return (a - b).LengthSquared(); }
-        /// <summary>Linear interpolation.</summary>
-        public static Vector2 Lerp(Vector2 a, Vector2 b, float amount) { return a + (b - a) * amount; }
-        /// <summary>Transforms a point by a matrix (translation applied).</summary>
-        public static Vector2 Transform(Vector2 position, Matrix matrix) { return From(NVector2.Transform(position.N, matrix.N)); }
         /// <summary>Transforms a direction by a matrix (translation ignored).</summary>
         public static Vector2 TransformNormal(Vector2 normal, Matrix matrix) { return From(NVector2.TransformNormal(normal.N, matrix.N)); }
 
@@ -68,8 +55,6 @@ namespace Microsoft.Xna.Framework
         public static Vector2 operator *(Vector2 a, float s) { return new Vector2(a.X * s, a.Y * s); }
         /// <summary>Scale.</summary>
         public static Vector2 operator *(float s, Vector2 a) { return new Vector2(a.X * s, a.Y * s); }
-        /// <summary>Component quotient.</summary>
-        public static Vector2 operator /(Vector2 a, Vector2 b) { return new Vector2(a.X / b.X, a.Y / b.Y); }
         /// <summary>Division by a scalar.</summary>
         public static Vector2 operator /(Vector2 a, float d) { return new Vector2(a.X / d, a.Y / d); }
         /// <summary>Equality.</summary>
@@ -98,8 +83,6 @@ namespace Microsoft.Xna.Framework
 
         /// <summary>Creates a vector from its components.</summary>
         public Vector3(float x, float y, float z) { X = x; Y = y; Z = z; }
-        /// <summary>Creates a vector with all components set to value.</summary>
-        public Vector3(float value) { X = value; Y = value; Z = value; }
         /// <summary>Creates a vector from a Vector2 and a Z.</summary>
         public Vector3(Vector2 value, float z) { X = value.X; Y = value.Y; Z = z; }
 
@@ -107,12 +90,6 @@ namespace Microsoft.Xna.Framework
         public static Vector3 Zero => new Vector3(0f, 0f, 0f);
         /// <summary>(1, 1, 1).</summary>
         public static Vector3 One => new Vector3(1f, 1f, 1f);
-        /// <summary>(1, 0, 0).</summary>
-        public static Vector3 UnitX => new Vector3(1f, 0f, 0f);
-        /// <summary>(0, 1, 0).</summary>
-        public static Vector3 UnitY => new Vector3(0f, 1f, 0f);
-        /// <summary>(0, 0, 1).</summary>
-        public static Vector3 UnitZ => new Vector3(0f, 0f, 1f);
         /// <summary>(0, 1, 0).</summary>
         public static Vector3 Up => new Vector3(0f, 1f, 0f);
         /// <summary>(0, -1, 0).</summary>
@@ -138,36 +115,22 @@ namespace Microsoft.Xna.Framework
 
         /// <summary>Unit vector in the same direction.</summary>
         public static Vector3 Normalize(Vector3 value) { float l = value.Length(); return new Vector3(value.X / l, value.Y / l, value.Z / l); }
-        /// <summary>Unit vector in the same direction.</summary>
-        public static void Normalize(ref Vector3 value, out Vector3 result) { result = Normalize(value); }
         /// <summary>Dot product.</summary>
         public static float Dot(Vector3 a, Vector3 b) { return a.X * b.X + a.Y * b.Y + a.Z * b.Z; }
-        /// <summary>Dot product.</summary>
-        public static void Dot(ref Vector3 a, ref Vector3 b, out float result) { result = a.X * b.X + a.Y * b.Y + a.Z * b.Z; }
         /// <summary>Cross product (right-handed).</summary>
         public static Vector3 Cross(Vector3 a, Vector3 b) { return new Vector3(a.Y * b.Z - a.Z * b.Y, a.Z * b.X - a.X * b.Z, a.X * b.Y - a.Y * b.X); }
         /// <summary>Cross product (right-handed).</summary>
         public static void Cross(ref Vector3 a, ref Vector3 b, out Vector3 result) { result = Cross(a, b); }
         /// <summary>Distance between two points.</summary>
         public static float Distance(Vector3 a, Vector3 b) { return (a - b).Length(); }
-        /// <summary>Distance between two points.</summary>
-        public static void Distance(ref Vector3 a, ref Vector3 b, out float result) { result = (a - b).Length(); }
         /// <summary>Distance squared between two points.</summary>
         public static float DistanceSquared(Vector3 a, Vector3 b) { return (a - b).LengthSquared(); }
-        /// <summary>Sum.</summary>
-        public static Vector3 Add(Vector3 a, Vector3 b) { return a + b; }
-        /// <summary>Sum.</summary>
-        public static void Add(ref Vector3 a, ref Vector3 b, out Vector3 result) { result = a + b; }
         /// <summary>Difference.</summary>
         public static Vector3 Subtract(Vector3 a, Vector3 b) { return a - b; }
         /// <summary>Difference.</summary>
         public static void Subtract(ref Vector3 a, ref Vector3 b, out Vector3 result) { result = a - b; }
         /// <summary>Scale.</summary>
         public static Vector3 Multiply(Vector3 a, float s) { return a * s; }
-        /// <summary>Component product.</summary>
-        public static Vector3 Multiply(Vector3 a, Vector3 b) { return a * b; }
-        /// <summary>Negation.</summary>
-        public static Vector3 Negate(Vector3 a) { return -a; }
         /// <summary>Component-wise minimum.</summary>
         public static Vector3 Min(Vector3 a, Vector3 b) { return new Vector3(Math.Min(a.X, b.X), Math.Min(a.Y, b.Y), Math.Min(a.Z, b.Z)); }
         /// <summary>Component-wise maximum.</summary>
@@ -190,12 +153,8 @@ namespace Microsoft.Xna.Framework
         public static Vector3 Transform(Vector3 position, Matrix matrix) { return From(NVector3.Transform(position.N, matrix.N)); }
         /// <summary>Transforms a point by a matrix (translation applied).</summary>
         public static void Transform(ref Vector3 position, ref Matrix matrix, out Vector3 result) { result = From(NVector3.Transform(position.N, matrix.N)); }
-        /// <summary>Rotates a vector by a quaternion.</summary>
-        public static Vector3 Transform(Vector3 value, Quaternion rotation) { return From(NVector3.Transform(value.N, rotation.N)); }
         /// <summary>Transforms a direction by a matrix (translation ignored).</summary>
         public static Vector3 TransformNormal(Vector3 normal, Matrix matrix) { return From(NVector3.TransformNormal(normal.N, matrix.N)); }
-        /// <summary>Transforms a direction by a matrix (translation ignored).</summary>
-        public static void TransformNormal(ref Vector3 normal, ref Matrix matrix, out Vector3 result) { result = From(NVector3.TransformNormal(normal.N, matrix.N)); }
 
         /// <summary>Sum.</summary>
         public static Vector3 operator +(Vector3 a, Vector3 b) { return new Vector3(a.X + b.X, a.Y + b.Y, a.Z + b.Z); }
@@ -239,31 +198,15 @@ namespace Microsoft.Xna.Framework
 
         /// <summary>Creates a vector from its components.</summary>
         public Vector4(float x, float y, float z, float w) { X = x; Y = y; Z = z; W = w; }
-        /// <summary>Creates a vector from a Vector3 and a W.</summary>
-        public Vector4(Vector3 value, float w) { X = value.X; Y = value.Y; Z = value.Z; W = w; }
 
-        /// <summary>(0, 0, 0, 0).</summary>
-        public static Vector4 Zero => new Vector4(0f, 0f, 0f, 0f);
-        /// <summary>(1, 1, 1, 1).</summary>
-        public static Vector4 One => new Vector4(1f, 1f, 1f, 1f);
 
-        internal NVector4 N => new NVector4(X, Y, Z, W);
-        internal static Vector4 From(NVector4 v) => new Vector4(v.X, v.Y, v.Z, v.W);
 
         /// <summary>Linear interpolation.</summary>
         public static Vector4 Lerp(Vector4 a, Vector4 b, float amount)
         {
             return new Vector4(MathHelper.Lerp(a.X, b.X, amount), MathHelper.Lerp(a.Y, b.Y, amount), MathHelper.Lerp(a.Z, b.Z, amount), MathHelper.Lerp(a.W, b.W, amount));
         }
-        /// <summary>Transforms a vector by a matrix.</summary>
-        public static Vector4 Transform(Vector4 vector, Matrix matrix) { return From(NVector4.Transform(vector.N, matrix.N)); }
 
-        /// <summary>Sum.</summary>
-        public static Vector4 operator +(Vector4 a, Vector4 b) { return new Vector4(a.X + b.X, a.Y + b.Y, a.Z + b.Z, a.W + b.W); }
-        /// <summary>Difference.</summary>
-        public static Vector4 operator -(Vector4 a, Vector4 b) { return new Vector4(a.X - b.X, a.Y - b.Y, a.Z - b.Z, a.W - b.W); }
-        /// <summary>Scale.</summary>
-        public static Vector4 operator *(Vector4 a, float s) { return new Vector4(a.X * s, a.Y * s, a.Z * s, a.W * s); }
         /// <summary>Equality.</summary>
         public static bool operator ==(Vector4 a, Vector4 b) { return a.X == b.X && a.Y == b.Y && a.Z == b.Z && a.W == b.W; }
         /// <summary>Inequality.</summary>
