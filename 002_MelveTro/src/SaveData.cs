@@ -119,6 +119,9 @@ namespace MelveTro
             settings.ButtonLayout = Vulpine.Input.Controller.ButtonLayout;
 
             string filePath = GameManager.FilePath;
+            Directory.CreateDirectory(filePath + "Data");
+            using (FileStream stream = File.Create(filePath + "Data/Settings.dat"))
+                new XmlSerializer(typeof(Settings)).Serialize(stream, settings);
         }
     }
 }

@@ -20,11 +20,13 @@ namespace MelveTro
         }
 
         /// <summary>
-        /// The file argument is not read; this always returns fresh defaults.
+        /// Reads the settings that GameData.SaveGameSettings wrote to the file.
         /// </summary>
         public static Settings Load(string file)
         {
-            Settings set = new Settings();
+            Settings set;
+            using (System.IO.FileStream stream = System.IO.File.OpenRead(file))
+                set = (Settings)new XmlSerializer(typeof(Settings)).Deserialize(stream);
             
             // The constructor already sets the design, so this guard only matters if construction
             // ever leaves it null.
