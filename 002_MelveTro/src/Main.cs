@@ -180,6 +180,19 @@ namespace MelveTro
             PoseAnimations.Add(Vulpine.Theater.CinemaPose.Magic, Main.Animations["Presto"]);
             PoseAnimations.Add(Vulpine.Theater.CinemaPose.DefeatedCalm, Main.Animations["TurnedThreat"]);
             PoseAnimations.Add(Vulpine.Theater.CinemaPose.ThoughtSad, Main.Animations["Empathy"]);
+            PoseAnimations.Add(Vulpine.Theater.CinemaPose.Shout, Main.Animations["Shout"]);
+            PoseAnimations.Add(Vulpine.Theater.CinemaPose.Upright, Main.Animations["Upright"]);
+            PoseAnimations.Add(Vulpine.Theater.CinemaPose.FrontPaws, Main.Animations["FrontPaws"]);
+            PoseAnimations.Add(Vulpine.Theater.CinemaPose.ErellBack, Main.Animations["ErellBack"]);
+            PoseAnimations.Add(Vulpine.Theater.CinemaPose.Look, Main.Animations["Look"]);
+            PoseAnimations.Add(Vulpine.Theater.CinemaPose.Slump, Main.Animations["Slump"]);
+            PoseAnimations.Add(Vulpine.Theater.CinemaPose.Shy, Main.Animations["Shy"]);
+            PoseAnimations.Add(Vulpine.Theater.CinemaPose.PawDig, Main.Animations["PawDig"]);
+            PoseAnimations.Add(Vulpine.Theater.CinemaPose.Sit, Main.Animations["Sit"]);
+            PoseAnimations.Add(Vulpine.Theater.CinemaPose.SkyPull, Main.Animations["SkyPull"]);
+            PoseAnimations.Add(Vulpine.Theater.CinemaPose.ThroughtfulSlump, Main.Animations["ThroughtfulSlump"]);
+            PoseAnimations.Add(Vulpine.Theater.CinemaPose.ToErell, Main.Animations["ToErell"]);
+            PoseAnimations.Add(Vulpine.Theater.CinemaPose.Turns, Main.Animations["Turns"]);
 
             //Expressions
             FacialExpressions.Add(Vulpine.Theater.FacialExpression.Calm, Expression.CreateExpression(ExpressionType.Smile, ExpressionType.Smile, PupilDirect.Right, 0, 0));
@@ -191,6 +204,15 @@ namespace MelveTro
             FacialExpressions.Add(Vulpine.Theater.FacialExpression.FakeShock, Expression.CreateExpression(ExpressionType.Glad, ExpressionType.Glad, PupilDirect.Right, (float)0.75, 0));
             FacialExpressions.Add(Vulpine.Theater.FacialExpression.FakeHurt, Expression.CreateExpression(ExpressionType.Frown, ExpressionType.Frown, PupilDirect.Right, (float)1, 0));
             FacialExpressions.Add(Vulpine.Theater.FacialExpression.FakeThreat, Expression.CreateExpression(ExpressionType.Glad, ExpressionType.Glad, PupilDirect.SlightLeft, (float)0.5, 0));
+            FacialExpressions.Add(Vulpine.Theater.FacialExpression.Eyes, Expression.CreateExpression(ExpressionType.Normal, ExpressionType.Normal, PupilDirect.Right, 0, 0));
+            FacialExpressions.Add(Vulpine.Theater.FacialExpression.SlightSmile, Expression.CreateExpression(ExpressionType.Smile, ExpressionType.Smile, PupilDirect.Right, 0, 0));
+            FacialExpressions.Add(Vulpine.Theater.FacialExpression.Eyes_BrowLooking, Expression.CreateExpression(ExpressionType.Normal, ExpressionType.Frown, PupilDirect.SlightLeft, 0, 0));
+            FacialExpressions.Add(Vulpine.Theater.FacialExpression.Grin, Expression.CreateExpression(ExpressionType.Glad, ExpressionType.Glad, PupilDirect.Right, 0, 0));
+            FacialExpressions.Add(Vulpine.Theater.FacialExpression.Teeth, Expression.CreateExpression(ExpressionType.Mad, ExpressionType.Mad, PupilDirect.Right, 0, (float)1));
+            FacialExpressions.Add(Vulpine.Theater.FacialExpression.WhiskerPull, Expression.CreateExpression(ExpressionType.Frown, ExpressionType.Frown, PupilDirect.Right, (float)0.5, 0));
+            FacialExpressions.Add(Vulpine.Theater.FacialExpression.Reluctant, Expression.CreateExpression(ExpressionType.Sad, ExpressionType.Sad, PupilDirect.Right, (float)0.5, 0));
+            FacialExpressions.Add(Vulpine.Theater.FacialExpression.Yawn, Expression.CreateExpression(ExpressionType.Normal, ExpressionType.Normal, PupilDirect.Right, (float)1, (float)1));
+            FacialExpressions.Add(Vulpine.Theater.FacialExpression.AngryBrow, Expression.CreateExpression(ExpressionType.Mad, ExpressionType.Mad, PupilDirect.Right, 0, 0));
 
             // Mouth shapes are set after creation; a missing key here throws rather than adding an
             // entry.

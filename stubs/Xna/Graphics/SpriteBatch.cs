@@ -98,10 +98,12 @@ namespace Microsoft.Xna.Framework.Graphics
         private static readonly System.Collections.Generic.List<string> texts = new System.Collections.Generic.List<string>();
         private static string lastPrinted = "";
 
-        /// <summary>Collects a text of the current frame.</summary>
+        /// <summary>Collects a text of the current frame; a text drawn again at once (its shadow) counts once.</summary>
         internal static void Add(string text)
         {
-            texts.Add(text.Replace("\r\n", " ").Replace('\n', ' ').Replace('\r', ' '));
+            text = text.Replace("\r\n", " ").Replace('\n', ' ').Replace('\r', ' ');
+            if (texts.Count == 0 || texts[texts.Count - 1] != text)
+                texts.Add(text);
         }
 
         /// <summary>Prints the frame's texts if they changed, then starts a new frame.</summary>

@@ -23,6 +23,20 @@ namespace Microsoft.Xna.Framework.Net
             get { return values[index]; }
             set { values[index] = value; }
         }
+
+        /// <summary>The eight values, for the wire and the advert.</summary>
+        internal int?[] ToArray()
+        {
+            return (int?[])values.Clone();
+        }
+
+        /// <summary>A set holding the eight values given.</summary>
+        internal static NetworkSessionProperties FromArray(int?[] array)
+        {
+            NetworkSessionProperties properties = new NetworkSessionProperties();
+            Array.Copy(array, properties.values, properties.values.Length);
+            return properties;
+        }
     }
 
     /// <summary>
@@ -30,18 +44,26 @@ namespace Microsoft.Xna.Framework.Net
     /// </summary>
     public class AvailableNetworkSession
     {
-        internal AvailableNetworkSession(string hostGamertag, int currentGamerCount, NetworkSessionProperties sessionProperties)
+        internal AvailableNetworkSession(SessionAdvert advert)
         {
-            HostGamertag = hostGamertag;
-            CurrentGamerCount = currentGamerCount;
-            SessionProperties = sessionProperties;
+            Port = advert.Port;
+            HostGamertag = advert.HostGamertag;
+            CurrentGamerCount = advert.CurrentGamerCount;
+            OpenPublicGamerSlots = Math.Max(0, advert.MaxGamers - advert.PrivateGamerSlots - advert.CurrentGamerCount);
+            SessionProperties = NetworkSessionProperties.FromArray(advert.Properties);
         }
+
+        /// <summary>The host's port on 127.0.0.1.</summary>
+        internal int Port { get; }
 
         /// <summary>The host's gamertag.</summary>
         public string HostGamertag { get; }
 
         /// <summary>How many gamers were in the session when it was found.</summary>
         public int CurrentGamerCount { get; }
+
+        /// <summary>How many more gamers could join when the session was found.</summary>
+        public int OpenPublicGamerSlots { get; }
 
         /// <summary>The values the host advertised.</summary>
         public NetworkSessionProperties SessionProperties { get; }

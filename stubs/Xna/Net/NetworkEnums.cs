@@ -115,4 +115,14 @@ namespace Microsoft.Xna.Framework.Net
         {
         }
     }
+
+    /// <summary>A session could not be joined: it is full, in progress or gone.</summary>
+    public class NetworkSessionJoinException : NetworkException
+    {
+        /// <summary>Creates the exception with a message.</summary>
+        public NetworkSessionJoinException(string message)
+            : base(message)
+        {
+        }
+    }
 }

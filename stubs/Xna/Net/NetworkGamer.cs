@@ -11,14 +11,20 @@ namespace Microsoft.Xna.Framework.Net
     /// </summary>
     public class NetworkGamer : Gamer
     {
-        internal NetworkGamer(NetworkSession session, string gamertag, bool isHost)
+        private bool isReady;
+
+        internal NetworkGamer(NetworkSession session, byte id, string gamertag, bool isHost)
             : base(gamertag)
         {
             Session = session;
+            Id = id;
             IsHost = isHost;
         }
 
         internal NetworkSession Session { get; }
+
+        /// <summary>The gamer's number in the session, given by the host (its own gamers first).</summary>
+        internal byte Id { get; }
 
         /// <summary>True when this gamer plays on this machine.</summary>
         public virtual bool IsLocal
@@ -29,8 +35,28 @@ namespace Microsoft.Xna.Framework.Net
         /// <summary>True when this gamer hosts the session.</summary>
         public bool IsHost { get; internal set; }
 
-        /// <summary>Whether the gamer is ready for the game to start.</summary>
-        public bool IsReady { get; set; }
+        /// <summary>Whether the gamer is ready for the game to start. Set on a local gamer, it reaches every machine.</summary>
+        public bool IsReady
+        {
+            get
+            {
+                return isReady;
+            }
+            set
+            {
+                if (isReady != value)
+                {
+                    isReady = value;
+                    Session.SendReady(this);
+                }
+            }
+        }
+
+        /// <summary>Sets the flag as told by another machine, sending nothing.</summary>
+        internal void SetReady(bool value)
+        {
+            isReady = value;
+        }
 
         /// <summary>Time for a packet to reach this gamer and come back.</summary>
         public TimeSpan RoundtripTime { get; internal set; }
@@ -43,8 +69,8 @@ namespace Microsoft.Xna.Framework.Net
     {
         private readonly Queue<KeyValuePair<NetworkGamer, byte[]>> inbox = new Queue<KeyValuePair<NetworkGamer, byte[]>>();
 
-        internal LocalNetworkGamer(NetworkSession session, SignedInGamer signedInGamer, bool isHost)
-            : base(session, signedInGamer.Gamertag, isHost)
+        internal LocalNetworkGamer(NetworkSession session, byte id, SignedInGamer signedInGamer, bool isHost)
+            : base(session, id, signedInGamer.Gamertag, isHost)
         {
             SignedInGamer = signedInGamer;
         }
