@@ -815,7 +815,7 @@ namespace MelveTro
 
 		/// <summary>
 		/// Draws the scene's debug lines: the navigation mesh, or the level's ledges when path
-		/// rendering is off, then the recorded error lines.
+		/// rendering is off.
 		/// </summary>
 		public static void RenderDebugScene()
 		{
@@ -824,9 +824,6 @@ namespace MelveTro
 
 			DrawNavigationLines();
 			DrawLedges();
-
-			foreach (KeyValuePair<Line, Color> errorLine in errorLines)
-				Render.BasicDrawLine(errorLine.Key, errorLine.Value);
 		}
 
 		public static void RenderGeneralDebugScene()
@@ -1225,38 +1222,11 @@ namespace MelveTro
 		}
 
 		/// <summary>
-		/// Debug keys: F2 cycles the debug drawing set, F4 the keyboard mode, F6 switches path
-		/// rendering, F7 the character the camera follows, F8 the camera lock, F9 adds player two,
-		/// F10 hosts and F11 joins a game. In camera mode the debug camera is updated.
+		/// Called each frame with debug on, after the keyboard is read. The code binds no debug
+		/// key other than the resolution keys of UpdateResizeInput, so nothing is done here.
 		/// </summary>
 		public static void UpdateInput()
 		{
-			if (KeyPressed(Keys.F2))
-				DebugDrawSet = (DebugDrawSet + 1) % 3;
-
-			if (KeyPressed(Keys.F4))
-				KeyboardMode = (ControlMode)(((int)KeyboardMode + 1) % 3);
-
-			if (KeyPressed(Keys.F6))
-				IsPathRendering = !IsPathRendering;
-
-			if (KeyPressed(Keys.F7))
-				IsCameraSwitched = !IsCameraSwitched;
-
-			if (KeyPressed(Keys.F8))
-				GameManager.CameraLocked = !GameManager.CameraLocked;
-
-			if (KeyPressed(Keys.F9) && GameManager.InGame)
-				AddPlayer(Microsoft.Xna.Framework.PlayerIndex.Two);
-
-			if (KeyPressed(Keys.F10))
-				HostGame();
-
-			if (KeyPressed(Keys.F11))
-				JoinGame();
-
-			if (KeyboardMode == ControlMode.Camera && GameManager.InGame)
-				UpdateDebugCamera();
 		}
 
 	}

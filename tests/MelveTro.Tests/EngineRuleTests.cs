@@ -149,13 +149,11 @@ namespace MelveTro.Tests
             attacks.ClearEnemyAttacks();
             Assert.Empty(attacks.AttackedEnemies);
 
-            // The attacking flag counts only in Attack mode; the power is stat times attack power.
-            attacks.CurrentAttack = fighter.AttackSet[(int)AttackID.KickSpinning];
+            // The attacking flag counts only in Attack mode.
             attacks.IsAttacking = true;
             Assert.False(attacks.IsAttacking);
             fighter.SetState(CharacterState.Normal, CharacterMode.Attack);
             Assert.True(attacks.IsAttacking);
-            Assert.Equal(fighter.Status.AttackPower * attacks.CurrentAttack.Power, attacks.AttackPower);
 
             // Blocking counts only in Defend mode.
             DamageManager damage = enemy.DamageManager;

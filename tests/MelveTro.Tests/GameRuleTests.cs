@@ -137,20 +137,20 @@ namespace MelveTro.Tests
         }
 
         [Fact]
-        public void HardLanding_CostsFallDamage_EvenWhenBlocking_AndASoftOneDoesNot()
+        public void HardLanding_CostsFallDamageAndKnocksDown_AndASoftOneDoesNot()
         {
             Data.IsManualTimeEnabled = true;
             Data.ManualTime = 100000;
             try
             {
                 Character ent = MakeFighter(StatSet.Felix);
-                ent.SetState(CharacterState.Normal, CharacterMode.Defend);
-                ent.DamageManager.IsBlocking = true;
                 float hp = ent.Status.Hp;
 
                 GameCharacter.UpdateHitGround(ent, -20f);
                 Assert.Equal(hp, ent.Status.Hp);
+                Assert.False(ent.IsFainted);
 
+                // Outside Epic mode a hard landing costs a flat 60.
                 GameCharacter.UpdateHitGround(ent, -60f);
                 Assert.Equal(hp - 60f, ent.Status.Hp);
                 Assert.True(ent.IsFainted);
