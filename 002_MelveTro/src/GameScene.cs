@@ -65,6 +65,7 @@ namespace MelveTro
 
             foreach (Character ent in scene.Characters)
             {
+                ent.Control.UpdateControls();
                 GameCharacter.UpdateCharacter(ent, scene);
                 GameControl.ProcessControls(ent, scene, delta);
                 GamePhysics.UpdatePhysics(ent);
