@@ -841,7 +841,7 @@ namespace MelveTro
                     float passCheck = 0f;
 
                     GamePresentation.HardcodedTutorialPresentation();
-                    System.Console.Error.WriteLine("TUTDBG " + tutorialStep + " " + player.Mode + " " + player.State + " B=" + player.Control.B.IsDown + " light=" + playerLog.LightAttackCount + " att=" + playerLog.AttacksAttempted + " ctl=" + player.ControlType + " cin=" + GamePresentation.IsCinemaClosed + " scan=" + player.AttackManager.IsAttackScanReady);
+                    System.Console.Error.WriteLine("TUTDBG " + tutorialStep + " " + player.Mode + " " + player.State + " B=" + player.Control.B.IsDown + " light=" + playerLog.LightAttackCount + " att=" + playerLog.AttacksAttempted + " ctl=" + player.ControlType + " cin=" + GamePresentation.IsCinemaClosed + " scan=" + player.AttackManager.IsAttackScanReady + " id=" + player.AttackManager.AttackID + " an=" + player.Control.Analog.Force + " std=" + playerLog.StandardAttackCount + " str=" + playerLog.StrongAttackCount + " air=" + playerLog.StandardAirAttackCount + " pm=" + player.TargetMoveForce.Length() + " st=" + tutorialStepPercent);
 
                     switch (tutorialStep)
                     {
