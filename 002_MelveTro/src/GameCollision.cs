@@ -135,6 +135,7 @@ namespace MelveTro
                 }
                 #endregion
             }
+            ent.IdlePortal = level.Portals.Find(portal => portal.Bound.Contains(ent.Position));
             UpdatePathNode(ent, ent.Scene);
         }
 

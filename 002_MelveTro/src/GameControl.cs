@@ -1421,7 +1421,7 @@ namespace MelveTro
             {
                 ent.AttackManager.TechniqueID = TechniqueID.Whirlwind;
 
-                ent.SetState(CharacterState.Grounding, CharacterMode.Attack);
+                ent.SetState(CharacterState.Grounding, CharacterMode.Technique);
                 ent.AttackManager.IsInitiatingAttack = true;
                 ent.AttackManager.IsAttacking = false;
             }
@@ -1432,7 +1432,7 @@ namespace MelveTro
             {
                 ent.AttackManager.TechniqueID = TechniqueID.Abeshuuraniky;
 
-                ent.SetState(CharacterState.Grounding, CharacterMode.Attack);
+                ent.SetState(CharacterState.Grounding, CharacterMode.Technique);
                 ent.AttackManager.IsInitiatingAttack = true;
                 ent.AttackManager.IsAttacking = false;
             }

@@ -39,7 +39,10 @@ namespace MelveTro
         Tutorial,
         Intro,
         Epic,
-        Fighting
+        /// <summary>
+        /// The adventure's fights, where enemies of one team (one kind) spare each other.
+        /// </summary>
+        Fighting = Adventure
     }
 
     public enum TechniqueAttack

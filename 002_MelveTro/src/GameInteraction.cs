@@ -354,7 +354,7 @@ namespace MelveTro
         {
             // The camera side opposite the facing direction is taken, so a negative dot product
             // means the point lies in front.
-            Vector3 left = ent.Direct == Direct.Left ? GameCamera.Camera.Left : GameCamera.Camera.Right;
+            Vector3 left = ent.Direct == Direct.Left ? GameCamera.Camera.Right : GameCamera.Camera.Left;
             left = Data.Normalize(left * new Vector3(1, 0, 1));
 
             return Vector3.Dot(left, point - ent.Position) < 0;

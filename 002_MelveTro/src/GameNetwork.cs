@@ -249,7 +249,6 @@ namespace MelveTro
 
                     // Send data across the network
                     bool send_all = fullSendCounter >= 60;
-                    if (send_all) System.Console.Error.WriteLine("TMPDBG host " + Data.GetTime() + " c0 " + serverChar.Position + " hp " + serverChar.Status.Hp + " c1 " + clientChar.Position + " hp " + clientChar.Status.Hp + " dead " + clientChar.IsDead + " ctl " + clientChar.Control.State.Axis);
                     SendDataToClients(send_all);
 
                     Debug.GameTurnsPerTurn = Debug.GameTurnCounter;
@@ -304,7 +303,6 @@ namespace MelveTro
                     d.FullData.Unload(d.Character);
                 }
             }
-            if (turn.IsFull) System.Console.Error.WriteLine("TMPDBG client " + Data.GetTime() + " c0 " + serverChar.Position + " hp " + serverChar.Status.Hp + " c1 " + clientChar.Position + " hp " + clientChar.Status.Hp + " dead " + clientChar.IsDead + " old " + oldclientpos);
             if (turn.IsFull)
             {
                 Debug.FloatTestA = oldserverpos;

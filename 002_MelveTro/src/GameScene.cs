@@ -72,6 +72,11 @@ namespace MelveTro
                 GameCollision.UpdateCollision(ent);
             }
 
+            // A player entering an event volume activates it.
+            foreach (Vulpine.Level.EventVolume volume in scene.Level.EventVolumes)
+                if (!volume.IsDisabled && scene.Characters.Exists(ent => ent.ControlType == ControlType.Player && volume.Bound.Contains(ent.Position)))
+                    volume.IsActivated = true;
+
             GameInteraction.PrepareInteraction(scene.Characters);
             foreach (Character ent in scene.Characters)
                 GameInteraction.CheckInteraction(ent, scene);
@@ -171,6 +176,12 @@ namespace MelveTro
             scene.Map = System.IO.Path.GetDirectoryName(lvlName);
 
             Debug.LoadScene(scene);
+
+            foreach (Vulpine.Level.CharacterPosition pos in scene.Level.CharacterPositions)
+                GameStats.LoadEnemy(scene, pos.Name, pos.StatsData, pos.Position);
+
+            foreach (Vulpine.Level.WeaponPosition pos in scene.Level.WeaponPositions)
+                PlaceWeaponOnScene(scene, GameStats.LoadWeapon(pos.Name), pos.Position);
 
             return scene;
         }

@@ -318,6 +318,14 @@ namespace MelveTro
                     }
                 }
 
+                // A player standing in a portal is taken to its destination scene and position.
+                if (player.IsUsingPortal)
+                {
+                    LevelPortal portal = player.IdlePortal;
+                    Scene next = GameScene.GetScene(portal.Destination, 1f, true);
+                    GameScene.PlaceCharacterOnScene(next, player, next.Level.FindDestination(portal.DestinationPosition).Value + Vector3.Up * 100f);
+                }
+
                 // end the trial version at Scene3
                 if (Guide.IsTrialMode && player.Scene.Tag == "Scene3")
                 {
@@ -841,7 +849,6 @@ namespace MelveTro
                     float passCheck = 0f;
 
                     GamePresentation.HardcodedTutorialPresentation();
-                    System.Console.Error.WriteLine("TUTDBG " + tutorialStep + " " + player.Mode + " " + player.State + " B=" + player.Control.B.IsDown + " light=" + playerLog.LightAttackCount + " att=" + playerLog.AttacksAttempted + " ctl=" + player.ControlType + " cin=" + GamePresentation.IsCinemaClosed + " scan=" + player.AttackManager.IsAttackScanReady + " id=" + player.AttackManager.AttackID + " an=" + player.Control.Analog.Force + " std=" + playerLog.StandardAttackCount + " str=" + playerLog.StrongAttackCount + " air=" + playerLog.StandardAirAttackCount + " pm=" + player.TargetMoveForce.Length() + " st=" + tutorialStepPercent);
 
                     switch (tutorialStep)
                     {
@@ -1722,7 +1729,7 @@ namespace MelveTro
                     }
                 }
 
-                if (MatchRules.Mode == MatchMode.BattleRoyal)
+                if (MatchRules.Mode == MatchMode.Survival)
                 {
                     List<Character> liveMembers = GetLiveCharacters();
 

@@ -78,7 +78,6 @@ namespace Vulpine.Character
         CarryBackLeg,
         CarryPole,
         CarryRunLeg,
-        ChargeLeg,
         ClimbPole,
         CreepBackLeg,
         CreepLeg,
@@ -134,6 +133,7 @@ namespace Vulpine.Character
         /// <summary>
         /// The poses of a character that is hit or knocked down, and of the one a technique holds.
         /// </summary>
+        ChargeLeg = Technique,
         NeutralCombat = Stand,
         DamagedBack = Damaged,
         DamagedFront = Damaged,

@@ -1,0 +1,91 @@
+using Xunit;
+
+namespace MelveTro.Tests
+{
+    /// <summary>
+    /// The local battle jobs (jobs.md 1.2, 1.3, 2; jobs 11, 12, 15-23), run from the main menu
+    /// through the built game: the trial as users start it, the full options through FullGame.dll.
+    /// </summary>
+    public class BattleJobTests
+    {
+        /// <summary>Main menu → Battle → the Match row.</summary>
+        const string ToBattleMenu = "60\nDown\n10\nEnter\n40\n";
+
+        /// <summary>From the Match row: Difficulty, then P1 and right to P3 and P4, each disabled.</summary>
+        const string DisableP3P4 = "Down\n6\nDown\n6\nRight\n6\nRight\n6\nD\n6\nRight\n6\nD\n6\n";
+
+        /// <summary>From P4: down to P8, then left, disabling P8 to P5 (the full game enables them).</summary>
+        const string DisableP5P8 = "Down\n6\nD\n6\nLeft\n6\nD\n6\nLeft\n6\nD\n6\nLeft\n6\nD\n6\n";
+
+        /// <summary>Start on "Press Start to Begin", then the first level entry (Random in the full game), then the fight.</summary>
+        const string StartMatch = "Enter\n60\nEnter\n60\nEnter\n";
+
+        [Fact]
+        public void TrialBattle_FromMainMenu_RunsTheClockToTheWinner_ThenAwards_AndContinueReturnsToBattleMenu()
+        {
+            // Trial: Battle Royal only, Felix/Wiley, P1-P4, Alpine Forest. P1 and one CPU fighter;
+            // the match is timed (2:00) and ends by the clock.
+            GameRun run = GameRun.Start(ToBattleMenu + DisableP3P4 + StartMatch + "7750\nSpace\n60\n", seconds: 240);
+
+            int menu = run.Find("Trial Battle");
+            Assert.True(menu >= 0, run.Screen + run.Errors);
+            Assert.Contains("Rules may change from Trial Limitations", run.Lines[run.Find("< Battle Royal >")]);
+            int levels = run.Find("Level Select");
+            Assert.Contains("Alpine Forest | Night Forest", run.Lines[levels]);
+            Assert.DoesNotContain("Random", run.Lines[levels]);
+            Assert.True(run.Find("- Battle Royal -", levels) > levels);
+            int fight = run.Find("FIGHT!", levels);
+            Assert.True(run.Find("2:00", fight) > fight, run.Screen);
+            int clockOut = run.Find("0:00", fight);
+            int winner = run.Find("- Winner -", fight);
+            Assert.True(winner > clockOut && clockOut > fight, run.Screen);
+            int awards = run.Find("Knockouts", winner);
+            Assert.True(awards > winner, run.Screen);
+            Assert.Contains("Damage Received", run.Lines[awards]);
+            Assert.Contains("Continue", run.Lines[awards]);
+            Assert.True(run.Find("Trial Battle", awards) > awards, run.Screen);
+        }
+
+        [Fact]
+        public void FullSurvival_ThroughTheTestProgram_FightsUntimed_AndPauseQuitYesReturnsToMainMenu()
+        {
+            // Full game: Survival is the first match type; P1 and a Hard CPU fighter on a random
+            // level, then Pause → Quit → Yes.
+            string difficultyHard = "Down\n6\nRight\n6\nUp\n6\n";
+            string pauseQuitYes = "300\nEnter\n30\nDown\n6\nSpace\n30\nDown\n6\nSpace\n240\n";
+            GameRun run = GameRun.Start(ToBattleMenu + difficultyHard + DisableP3P4 + DisableP5P8 + StartMatch + pauseQuitYes, fullGame: true);
+
+            int menu = run.Find("< Hard >");
+            Assert.True(menu >= 0, run.Screen + run.Errors);
+            Assert.Contains("< Survival >", run.Lines[menu]);
+            Assert.Contains("Random", run.Lines[run.Find("Level Select")]);
+            int banner = run.Find("- Survival -");
+            Assert.Contains("Last One Standing Wins", run.Lines[banner]);
+            int fight = run.Find("FIGHT!", banner);
+            Assert.True(fight > banner, run.Screen);
+            Assert.True(run.Find("2:00", fight) < 0, run.Screen);
+            int pause = run.Find("-Pause-", fight);
+            Assert.True(pause > fight, run.Screen);
+            Assert.Contains("Resume | Quit", run.Lines[pause]);
+            int sure = run.Find("Are you sure you want to quit?", pause);
+            Assert.True(sure > pause, run.Screen);
+            Assert.True(run.Find("Adventure | Battle | Tutorial", sure) > sure, run.Screen);
+        }
+
+        [Fact]
+        public void FullConquest_ThroughTheTestProgram_NeedsThreeFighters_AndStarts()
+        {
+            // Full game: Match row right twice (Survival → Battle Royal → Conquest); P1 and two
+            // CPU fighters (P2, P5).
+            string conquest = "Right\n6\nRight\n6\n";
+            string disableP6P8 = "Down\n6\nD\n6\nLeft\n6\nD\n6\nLeft\n6\nD\n6\n";
+            GameRun run = GameRun.Start(ToBattleMenu + conquest + DisableP3P4 + disableP6P8 + StartMatch + "400\n", fullGame: true);
+
+            int menu = run.Find("< Conquest >");
+            Assert.True(menu >= 0, run.Screen + run.Errors);
+            int banner = run.Find("- Conquest -");
+            Assert.True(banner > menu, run.Screen);
+            Assert.True(run.Find("FIGHT!", banner) > banner, run.Screen);
+        }
+    }
+}
