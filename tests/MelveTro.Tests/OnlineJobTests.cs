@@ -39,11 +39,11 @@ namespace MelveTro.Tests
             // accepts the rules, character and level, the match (2:00 online), skip the awards,
             // then Back from character select leaves the room.
             string host = ToXboxLive + "Enter\n40\nUp\n10\nEnter\n20\nDown\n10\nDown\n10\nRight\n10\nEnter\n20\nEnter\n20\nEnter\n"
-                + "8300\nEnter\n400\nEscape\n120\n";
+                + "8300\nEnter\n700\nEscape\n120\n";
             // Client: looks for matches once the host has made its room, joins it, character and
             // level, runs left once the fight has begun, skips the awards, sees the host leave.
             string client = ToXboxLive + "300\nEnter\n60\nSpace\n30\nEnter\n20\nEnter\n400\nLeft 60\n"
-                + "7900\nEnter\n600\n";
+                + "7900\nEnter\n700\n";
             Task<GameRun> hosting = Task.Run(() => GameRun.Start(host, fullGame: true));
             GameRun c = GameRun.Start(client, fullGame: true);
             GameRun h = await hosting;

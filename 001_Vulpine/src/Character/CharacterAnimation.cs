@@ -74,7 +74,6 @@ namespace Vulpine.Character
         Preattack,
         PreattackMove,
         Vulpine,
-        Ready,
         CarryBackLeg,
         CarryPole,
         CarryRunLeg,
@@ -135,6 +134,7 @@ namespace Vulpine.Character
         /// </summary>
         ChargeLeg = Technique,
         NeutralCombat = Stand,
+        Ready = Stand,
         DamagedBack = Damaged,
         DamagedFront = Damaged,
         InjureLeg = Damaged,

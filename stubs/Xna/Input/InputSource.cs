@@ -12,7 +12,8 @@ namespace Microsoft.Xna.Framework.Input
     /// an input script, one step a line:
     /// <c>n</c> waits n frames with nothing held;
     /// <c>Key[+Key...] [n]</c> holds those keys n frames (default 2), then releases them for one
-    /// frame, so that the same key on the next line is a new press.
+    /// frame, so that the same keys on the next line are a new press; keys that the next line
+    /// holds among others stay held through that frame.
     /// Keys are XNA <see cref="Keys"/> names; pad controls are named <c>Pad1.A</c>,
     /// <c>Pad2.Start</c>, <c>Pad1.LeftTrigger</c>, <c>Pad1.DPadUp</c>, <c>Pad1.Left</c> (left
     /// stick direction), <c>Pad1.RightStickUp</c>. <c>#</c> starts a comment; blank lines are
@@ -64,6 +65,27 @@ namespace Microsoft.Xna.Framework.Input
                 Keys = keys;
                 Pads = pads;
                 Frames = frames;
+            }
+
+            /// <summary>
+            /// The frame between this step and the next: what both hold stays held, unless the next
+            /// holds exactly the same, which is then a new press.
+            /// </summary>
+            public ScriptStep Between(ScriptStep next)
+            {
+                HashSet<string>[] pads = new HashSet<string>[4];
+                bool same = new HashSet<Keys>(Keys).SetEquals(next.Keys);
+                for (int i = 0; i < 4; i++)
+                {
+                    pads[i] = new HashSet<string>(Pads[i] ?? new HashSet<string>());
+                    same &= pads[i].SetEquals(next.Pads[i] ?? new HashSet<string>());
+                    pads[i].IntersectWith(next.Pads[i] ?? new HashSet<string>());
+                }
+                if (same)
+                {
+                    return new ScriptStep(new Keys[0], new HashSet<string>[4], 1);
+                }
+                return new ScriptStep(Array.FindAll(Keys, k => Array.IndexOf(next.Keys, k) >= 0), pads, 1);
             }
         }
 
@@ -160,6 +182,9 @@ namespace Microsoft.Xna.Framework.Input
             SetPads(step.Pads);
         }
 
+        /// <summary>The last step parsed when it holds keys, for the frame between it and the next.</summary>
+        private static ScriptStep lastHold;
+
         private static void ParseLine(string line)
         {
             scriptLineNumber++;
@@ -176,7 +201,13 @@ namespace Microsoft.Xna.Framework.Input
             int frames;
             if (words.Length == 1 && int.TryParse(words[0], NumberStyles.None, CultureInfo.InvariantCulture, out frames))
             {
-                steps.Enqueue(new ScriptStep(new Keys[0], new HashSet<string>[4], frames));
+                ScriptStep wait = new ScriptStep(new Keys[0], new HashSet<string>[4], frames);
+                if (lastHold != null)
+                {
+                    steps.Enqueue(lastHold.Between(wait));
+                }
+                lastHold = null;
+                steps.Enqueue(wait);
                 return;
             }
             frames = DefaultHoldFrames;
@@ -212,9 +243,13 @@ namespace Microsoft.Xna.Framework.Input
                     throw new FormatException("Input script line " + scriptLineNumber + ": unknown key '" + name + "'.");
                 }
             }
-            steps.Enqueue(new ScriptStep(keys.ToArray(), pads, frames));
-            // One released frame, so the same key on the next line counts as a new press.
-            steps.Enqueue(new ScriptStep(new Keys[0], new HashSet<string>[4], 1));
+            ScriptStep hold = new ScriptStep(keys.ToArray(), pads, frames);
+            if (lastHold != null)
+            {
+                steps.Enqueue(lastHold.Between(hold));
+            }
+            lastHold = hold;
+            steps.Enqueue(hold);
         }
 
         private static void SetPads(HashSet<string>[] pads)
