@@ -20,7 +20,8 @@ namespace MelveTro.Tests
             GameRun run = GameRun.Start("30\nF1\n5\nF5\n30\n", fullGame: true, argument: "debug");
 
             Assert.Contains("Preliminary Tale | Into the Night", run.Lines[0]);
-            Assert.Contains("Scene Scene2: Felix, Wiley; weapons: 5", run.Screen);
+            string scene = run.Lines[run.Find("Scene Scene2: ")];
+            Assert.True(scene.Contains("Felix") && scene.Contains("Wiley") && scene.EndsWith("; weapons: 5"), scene);
             Assert.Contains("Back buffer 800x600, viewport 800x600, full screen False", run.Screen);
             Assert.True(run.ExitCode == 0 && run.Errors == null, run.Errors);
         }

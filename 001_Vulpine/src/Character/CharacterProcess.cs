@@ -70,7 +70,7 @@ namespace Vulpine.Character
         Pickup2 = Throw,
         DropHolding = Throw,
         ThrowingWeapon = Throw,
-        PreLanding = Landing,
+        PreLanding = Fainting,
         Faint = Fainting,
         Event = Act,
         /// <summary>
