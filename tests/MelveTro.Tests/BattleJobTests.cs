@@ -46,6 +46,9 @@ namespace MelveTro.Tests
             Assert.True(run.Find("Trial Battle", awards) > awards, run.Screen);
         }
 
+        /// <summary>From P4: down to P8, then left, disabling P8 to P6 (P5 stays a CPU fighter).</summary>
+        const string DisableP6P8 = "Down\n6\nD\n6\nLeft\n6\nD\n6\nLeft\n6\nD\n6\n";
+
         [Fact]
         public void FullSurvival_ThroughTheTestProgram_FightsUntimed_AndPauseQuitYesReturnsToMainMenu()
         {
@@ -73,19 +76,22 @@ namespace MelveTro.Tests
         }
 
         [Fact]
-        public void FullConquest_ThroughTheTestProgram_NeedsThreeFighters_AndStarts()
+        public void FullConquest_ThroughTheTestProgram_ServantsMakeACheckmate_AndTheKingWins()
         {
             // Full game: Match row right twice (Survival → Battle Royal → Conquest); P1 and two
-            // CPU fighters (P2, P5).
+            // CPU fighters (P2, P5). A knocked-out king serves its killer; one king with servants
+            // among fewer than three kings has Checkmate, and the match ends with one team.
             string conquest = "Right\n6\nRight\n6\n";
-            string disableP6P8 = "Down\n6\nD\n6\nLeft\n6\nD\n6\nLeft\n6\nD\n6\n";
-            GameRun run = GameRun.Start(ToBattleMenu + conquest + DisableP3P4 + disableP6P8 + StartMatch + "400\n", fullGame: true);
+            GameRun run = GameRun.Start(ToBattleMenu + conquest + DisableP3P4 + DisableP6P8 + StartMatch + "4800\n", fullGame: true);
 
             int menu = run.Find("< Conquest >");
             Assert.True(menu >= 0, run.Screen + run.Errors);
-            int banner = run.Find("- Conquest -");
-            Assert.True(banner > menu, run.Screen);
-            Assert.True(run.Find("FIGHT!", banner) > banner, run.Screen);
+            int fight = run.Find("FIGHT!", run.Find("- Conquest -", menu));
+            Assert.True(fight > menu, run.Screen);
+            int checkmate = run.Find("has Checkmate", fight);
+            int winner = run.Find("- Winner -", fight);
+            Assert.True(winner > checkmate && checkmate > fight, run.Screen);
+            Assert.True(run.Find("Knockouts", winner) > winner, run.Screen);
         }
     }
 }
