@@ -14,7 +14,10 @@ namespace MelveTro.Tests
     /// a hit is recorded by GameMechanics.AttackEnemy and applied by the victim's next
     /// GameCharacter.UpdateCharacter; landings go through GameCharacter.UpdateHitGround; ring-outs
     /// through GameLogic.UpdateGameState.
+    /// Runs in the "Network" collection, not beside it: the online tests' packet round trips also
+    /// use GameManager.Players.
     /// </summary>
+    [Collection("Network")]
     public class GameRuleTests
     {
         /// <summary>
