@@ -98,5 +98,27 @@ namespace MelveTro.Tests
             Assert.True(run.Find("Busy day tomorrow.", ending) > ending, run.Screen);
             Assert.True(run.Find("Adventure | Battle", ending) > ending, run.Screen);
         }
+
+        [Fact]
+        public void MinionAdventure_BeatingHaggard_ShowsP1IsTheWinner_OnTheGameOverMenu()
+        {
+            // As the boss test, with Minion mode on (D on Adventure) and pad 2 joined: the win
+            // ends on the game-over menu instead of the ending cinema.
+            string folder = GameRun.NewFolder();
+            EditLevel(folder, "Scene1", level =>
+            {
+                level["Portals"][0]["Bound"]["left"] = -900;
+                level["Portals"][0]["Bound"]["right"] = -700;
+                level["Portals"][0]["Destination"] = "ITN/SceneX";
+            });
+            EditLevel(folder, "SceneX", level => level["CharacterPositions"][0]["Position"]["Y"] = -3000);
+            GameRun run = GameRun.Start("60\nD\n20\nEnter\n100\nEnter\n200\nPad2.Y\n200\nRight 60\n1600\n", fullGame: true, folder: folder);
+
+            int joined = run.Find("P2 has joined the Minions");
+            Assert.True(joined >= 0, run.Screen + run.Errors);
+            int winner = run.Find("Retry | Quit | A | Select | P1 is the Winner", run.Find("] Haggard", joined));
+            Assert.True(winner > joined, run.Screen);
+            Assert.True(run.Find("WHO ARE YOU!") < 0, run.Screen);
+        }
     }
 }
