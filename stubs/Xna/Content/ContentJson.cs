@@ -5,7 +5,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
-using System.IO;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Text.Json;
@@ -13,25 +12,22 @@ using System.Text.Json;
 namespace Microsoft.Xna.Framework.Content
 {
     /// <summary>
-    /// Reads and writes the game's content types as JSON, following the content attributes:
+    /// Reads the game's content types from JSON, following the content attributes:
     /// public fields and public get/set properties, non-public fields/properties marked
     /// [ContentSerializer]; [ContentSerializerIgnore] members skipped. The stand-in's own math
     /// types are read through their public fields (or, having none, their public get/set
     /// properties). An object reached through a [ContentSerializer(SharedResource = true)]
-    /// member is written once with "$id" and referenced elsewhere as {"$ref": id}; a value
+    /// member is given once with "$id" and referenced elsewhere as {"$ref": id}; a value
     /// whose type differs from the member's carries "$type" (full type name).
     /// </summary>
-    public static class ContentJson
+    internal static class ContentJson
     {
         private sealed class Member
         {
             public string Name;
             public Type Type;
-            public bool Shared;
             public FieldInfo Field;
             public PropertyInfo Property;
-
-            public object Get(object target) { return Field != null ? Field.GetValue(target) : Property.GetValue(target); }
 
             public void Set(object target, object value)
             {
@@ -43,19 +39,6 @@ namespace Microsoft.Xna.Framework.Content
         }
 
         private static readonly Dictionary<Type, List<Member>> members = new Dictionary<Type, List<Member>>();
-
-        /// <summary>Serialises a value with the content rules (indented JSON).</summary>
-        public static string Write(object value)
-        {
-            HashSet<object> shared = new HashSet<object>(ReferenceEqualityComparer.Instance);
-            Collect(value, shared, false);
-            using (MemoryStream stream = new MemoryStream())
-            {
-                using (Utf8JsonWriter writer = new Utf8JsonWriter(stream, new JsonWriterOptions { Indented = true }))
-                    WriteValue(writer, value, value == null ? typeof(object) : value.GetType(), shared, new Dictionary<object, int>(ReferenceEqualityComparer.Instance));
-                return System.Text.Encoding.UTF8.GetString(stream.ToArray());
-            }
-        }
 
         /// <summary>Reads a value of a type from JSON.</summary>
         internal static object Read(Type type, string json)
@@ -85,7 +68,7 @@ namespace Microsoft.Xna.Framework.Content
                         ContentSerializerAttribute attribute = field.GetCustomAttribute<ContentSerializerAttribute>();
                         bool take = standIn ? field.IsPublic : (field.IsPublic && !field.IsInitOnly) || attribute != null;
                         if (take && !field.IsDefined(typeof(ContentSerializerIgnoreAttribute)) && names.Add(field.Name))
-                            list.Add(new Member { Name = field.Name, Type = field.FieldType, Shared = attribute != null && attribute.SharedResource, Field = field });
+                            list.Add(new Member { Name = field.Name, Type = field.FieldType, Field = field });
                     }
                 }
                 if (standIn && list.Count > 0)
@@ -102,7 +85,7 @@ namespace Microsoft.Xna.Framework.Content
                         ContentSerializerAttribute attribute = property.GetCustomAttribute<ContentSerializerAttribute>();
                         bool take = (property.GetMethod.IsPublic && property.SetMethod.IsPublic) || (attribute != null && !standIn);
                         if (take && !property.IsDefined(typeof(ContentSerializerIgnoreAttribute)) && names.Add(property.Name))
-                            list.Add(new Member { Name = property.Name, Type = property.PropertyType, Shared = attribute != null && attribute.SharedResource, Property = property });
+                            list.Add(new Member { Name = property.Name, Type = property.PropertyType, Property = property });
                     }
                 }
                 members.Add(type, list);
@@ -233,108 +216,6 @@ namespace Microsoft.Xna.Framework.Content
                     member.Set(result, ReadValue(member.Type, value, ids));
             }
             return result;
-        }
-
-        private static void Collect(object value, HashSet<object> shared, bool viaShared)
-        {
-            if (value == null || IsPlain(value.GetType()))
-                return;
-            if (viaShared && !value.GetType().IsValueType && !shared.Add(value))
-                return;
-            if (value is IDictionary)
-            {
-                foreach (object item in ((IDictionary)value).Values)
-                    Collect(item, shared, viaShared);
-                return;
-            }
-            if (value is IList)
-            {
-                foreach (object item in (IList)value)
-                    Collect(item, shared, viaShared);
-                return;
-            }
-            foreach (Member member in GetMembers(value.GetType()))
-                Collect(member.Get(value), shared, member.Shared);
-        }
-
-        private static void WriteValue(Utf8JsonWriter writer, object value, Type declared, HashSet<object> shared, Dictionary<object, int> written)
-        {
-            if (value == null)
-            {
-                writer.WriteNullValue();
-                return;
-            }
-            Type type = value.GetType();
-            if (type.IsEnum || value is string || value is char)
-                writer.WriteStringValue(value.ToString());
-            else if (value is bool)
-                writer.WriteBooleanValue((bool)value);
-            else if (value is float || value is double)
-            {
-                double number = Convert.ToDouble(value);
-                if (double.IsFinite(number))
-                {
-                    if (value is float)
-                        writer.WriteNumberValue((float)value);
-                    else
-                        writer.WriteNumberValue(number);
-                }
-                else
-                    writer.WriteStringValue(number.ToString(CultureInfo.InvariantCulture));
-            }
-            else if (IsPlain(type))
-                writer.WriteNumberValue(Convert.ToDecimal(value));
-            else if (!type.IsValueType && written.ContainsKey(value))
-            {
-                writer.WriteStartObject();
-                writer.WriteNumber("$ref", written[value]);
-                writer.WriteEndObject();
-            }
-            else if (type.IsArray || (value is IList && !shared.Contains(value) && type == declared))
-                WriteItems(writer, (IList)value, shared, written);
-            else
-            {
-                writer.WriteStartObject();
-                if (type != declared && type != Nullable.GetUnderlyingType(declared))
-                    writer.WriteString("$type", type.FullName);
-                if (shared.Contains(value))
-                {
-                    written.Add(value, written.Count + 1);
-                    writer.WriteNumber("$id", written[value]);
-                }
-                if (value is IDictionary)
-                {
-                    Type valueType = DictionaryTypes(type)[1];
-                    foreach (DictionaryEntry entry in (IDictionary)value)
-                    {
-                        writer.WritePropertyName(Convert.ToString(entry.Key, CultureInfo.InvariantCulture));
-                        WriteValue(writer, entry.Value, valueType, shared, written);
-                    }
-                }
-                else if (value is IList)
-                {
-                    writer.WritePropertyName("$items");
-                    WriteItems(writer, (IList)value, shared, written);
-                }
-                else
-                {
-                    foreach (Member member in GetMembers(type))
-                    {
-                        writer.WritePropertyName(member.Name);
-                        WriteValue(writer, member.Get(value), member.Type, shared, written);
-                    }
-                }
-                writer.WriteEndObject();
-            }
-        }
-
-        private static void WriteItems(Utf8JsonWriter writer, IList items, HashSet<object> shared, Dictionary<object, int> written)
-        {
-            writer.WriteStartArray();
-            Type itemType = ElementType(items.GetType());
-            foreach (object item in items)
-                WriteValue(writer, item, itemType, shared, written);
-            writer.WriteEndArray();
         }
     }
 }

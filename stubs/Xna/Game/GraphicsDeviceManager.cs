@@ -77,13 +77,6 @@ namespace Microsoft.Xna.Framework
                 DeviceReset(this, EventArgs.Empty);
         }
 
-        /// <summary>Switches between windowed and full screen.</summary>
-        public void ToggleFullScreen()
-        {
-            IsFullScreen = !IsFullScreen;
-            ApplyChanges();
-        }
-
         /// <summary>Makes the device from the preferred settings.</summary>
         internal void CreateDevice()
         {
