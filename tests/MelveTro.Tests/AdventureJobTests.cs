@@ -73,11 +73,13 @@ namespace MelveTro.Tests
             Assert.True(run.Find("Trial Adventure", again) > again, run.Screen);
         }
 
-        [Fact]
-        public void FullAdventure_SceneXBoss_HasItsTitle_AndBeatingHaggard_PlaysTheEnding_ThenMainMenu()
+        /// <summary>
+        /// A game folder whose Scene1 portal is next to the spawn and leads to SceneX, where
+        /// Haggard is placed below the floor, so he falls out of the ring (beaten) once the boss
+        /// intro has played.
+        /// </summary>
+        static string BossFolder()
         {
-            // Scene1's portal is put next to the spawn and leads to SceneX; Haggard is placed below
-            // the floor, so he falls out of the ring (beaten) once the boss intro has played.
             string folder = GameRun.NewFolder();
             EditLevel(folder, "Scene1", level =>
             {
@@ -86,6 +88,14 @@ namespace MelveTro.Tests
                 level["Portals"][0]["Destination"] = "ITN/SceneX";
             });
             EditLevel(folder, "SceneX", level => level["CharacterPositions"][0]["Position"]["Y"] = -3000);
+            return folder;
+        }
+
+        [Fact]
+        public void FullAdventure_SceneXBoss_HasItsTitle_AndBeatingHaggard_PlaysTheEnding_ThenMainMenu()
+        {
+            // The boss folder: a short way to SceneX, Haggard beaten by a fall.
+            string folder = BossFolder();
             string script = SkipIntro + "400\nRight 60\n1400\n";
             for (int i = 0; i < 280; i++)
                 script += "4\nSpace\n";
@@ -104,14 +114,7 @@ namespace MelveTro.Tests
         {
             // As the boss test, with Minion mode on (D on Adventure) and pad 2 joined: the win
             // ends on the game-over menu instead of the ending cinema.
-            string folder = GameRun.NewFolder();
-            EditLevel(folder, "Scene1", level =>
-            {
-                level["Portals"][0]["Bound"]["left"] = -900;
-                level["Portals"][0]["Bound"]["right"] = -700;
-                level["Portals"][0]["Destination"] = "ITN/SceneX";
-            });
-            EditLevel(folder, "SceneX", level => level["CharacterPositions"][0]["Position"]["Y"] = -3000);
+            string folder = BossFolder();
             GameRun run = GameRun.Start("60\nD\n20\nEnter\n100\nEnter\n200\nPad2.Y\n200\nRight 60\n1600\n", fullGame: true, folder: folder);
 
             int joined = run.Find("P2 has joined the Minions");
