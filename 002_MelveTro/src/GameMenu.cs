@@ -3044,8 +3044,7 @@ namespace MelveTro
                         active++;
                     }
 
-                    // Team IDs are gathered from disabled entrants as well as active ones.
-                    if (!teams.Contains(prop.TeamID))
+                    if (!prop.IsDisabled && !teams.Contains(prop.TeamID))
                     {
                         teams.Add(prop.TeamID);
                     }

@@ -49,18 +49,27 @@ namespace MelveTro.Tests
         /// <summary>From P4: down to P8, then left, disabling P8 to P6 (P5 stays a CPU fighter).</summary>
         const string DisableP6P8 = "Down\n6\nD\n6\nLeft\n6\nD\n6\nLeft\n6\nD\n6\n";
 
+        /// <summary>
+        /// From P5: P2 edited (LT) from Blue to Red, up to the Match row, Team Survival with both
+        /// on Red, Start (not ready), then back to Survival.
+        /// </summary>
+        const string OneTeamThenSurvival = "Up\n6\nRight\n6\nA\n6\nA\n6\nA\n6\nUp\n6\nUp\n6\nD\n6\nEnter\n60\nD\n6\n";
+
         [Fact]
         public void FullSurvival_ThroughTheTestProgram_FightsUntimed_AndPauseQuitYesReturnsToMainMenu()
         {
             // Full game: Survival is the first match type; P1 and a Hard CPU fighter on a random
-            // level, then Pause → Quit → Yes.
+            // level, then Pause → Quit → Yes. A Team Survival with both on one team is not ready.
             string difficultyHard = "Down\n6\nRight\n6\nUp\n6\n";
             string pauseQuitYes = "300\nEnter\n30\nDown\n6\nSpace\n30\nDown\n6\nSpace\n240\n";
-            GameRun run = GameRun.Start(ToBattleMenu + difficultyHard + DisableP3P4 + DisableP5P8 + StartMatch + pauseQuitYes, fullGame: true);
+            GameRun run = GameRun.Start(ToBattleMenu + difficultyHard + DisableP3P4 + DisableP5P8 + OneTeamThenSurvival + StartMatch + pauseQuitYes, fullGame: true);
 
             int menu = run.Find("< Hard >");
             Assert.True(menu >= 0, run.Screen + run.Errors);
             Assert.Contains("< Survival >", run.Lines[menu]);
+            int survivalAgain = run.Find("< Survival >", run.Find("< Team Survival >"));
+            Assert.DoesNotContain("Match is ready to Start", run.Lines[survivalAgain - 1]);
+            Assert.True(run.Find("Level Select") > survivalAgain, run.Screen);
             Assert.Contains("Random", run.Lines[run.Find("Level Select")]);
             int banner = run.Find("- Survival -");
             Assert.Contains("Last One Standing Wins", run.Lines[banner]);
