@@ -444,8 +444,9 @@ namespace Vulpine.Character {
 				Limbs[i].Reversed = false;
 				if(Limbs[i].LinkType == LinkType.Attachment) {
 					if(Limbs[i].Frame == null) Limbs[i].Frame = new List<LimbFrame>();
-					// An attachment limb must have at least one frame; a freshly created empty
-					// list makes this index throw.
+					// An attachment limb needs at least one frame; a missing one is taken from the
+					// limb as it is, as CharacterBoneList.Add does.
+					if(Limbs[i].Frame.Count == 0) Limbs[i].Frame.Add(new LimbFrame(Limbs[i], true));
 					Limbs[i].Frame[0].ToLimb(Limbs[i]);
 				}
 				// Four flags per limb, one per quad vertex.
