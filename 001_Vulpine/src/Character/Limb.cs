@@ -210,6 +210,7 @@ namespace Vulpine.Character
 			textureCategory = img.Category;
 			rootLimb = root;
 			name = limbname;
+			colorScheme = scheme;
 			// Default anchor is the image centre. For example, a 40×60 image gets (20, 30).
 			Anchor = new Vector3(Width / 2, Height / 2, 0);
 			LinkType = linkType;
