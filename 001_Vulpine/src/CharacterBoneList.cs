@@ -28,12 +28,12 @@ namespace Vulpine {
 		/// Inserts a Limb into an existing DrawGroup at the provided index.
 		/// </summary>
 		public void AddToDrawGroup(List<Limb> group, int index, Limb limb) {
-			if(index >= group.Count || !group.Contains(limb))
+			if(!group.Contains(limb))
 				group.Add(limb);
 			// A limb already in the group is moved to the index rather than added twice.
 			if(group.IndexOf(limb) != index) {
 				group.Remove(limb);
-				group.Insert(index, limb);
+				group.Insert(Math.Min(index, group.Count), limb);
 			}
 		}
 		/// <summary>
