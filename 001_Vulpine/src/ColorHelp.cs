@@ -114,15 +114,15 @@ namespace Vulpine
         }
 
         /// <summary>
-        /// Saturation is clamped to 0..1. The hue offset is added as given, on the same 0..1 scale.
+        /// Saturation is clamped to 0..1. The hue offset is added on the same 0..1 scale and wraps past 1.
         /// </summary>
         public static ColorSet AddHueSat(ColorSet colorSet, float hue, float sat)
         {
             var light = ColorHsv.FromRgb(colorSet.Light);
             var shadow = ColorHsv.FromRgb(colorSet.Shadow);
-            light.H = light.H + hue;
+            light.H = (light.H + hue) % 1f;
             light.S = MathHelper.Clamp(light.S + sat, 0, 1);
-            shadow.H = shadow.H + hue;
+            shadow.H = (shadow.H + hue) % 1f;
             shadow.S = MathHelper.Clamp(shadow.S + sat, 0, 1);
 
             return Alpha(new ColorSet(shadow.ToRgb(), light.ToRgb()), colorSet.Alpha);
