@@ -449,9 +449,9 @@ namespace Vulpine
             if (this.Length < minimumSize.Z)
                 Combined.Z = minimumSize.Z - this.Length;
 
-            // Expand grows both sides of an axis, so the deficit is added twice and the result is
-            // larger than minimumSize, e.g. width 2 with minimum 5 gives width 8.
-            Expand(Combined);
+            // Expand grows both sides of an axis, so half the deficit is applied to each side and
+            // the result matches minimumSize, e.g. width 2 with minimum 5 gives width 5.
+            Expand(Combined * 0.5f);
         }
 
         /// <summary>
