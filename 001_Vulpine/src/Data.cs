@@ -163,9 +163,8 @@ namespace Vulpine
         }
         public static float WaverTimePercent(int time, int duration, float delayPercent)
         {
-            // The time and duration arguments are not used; the wave always runs on game time with
-            // a 1000 ms half period.
-            float percent = WaverTimePercent(GetTime(), 1000);
+            // The wave runs on the given time with the given duration as its half period.
+            float percent = WaverTimePercent(time, duration);
             if (percent < delayPercent)
                 return 0;
             return 1 - WaverPercent(percent, delayPercent);
