@@ -284,7 +284,10 @@ namespace Vulpine.Entity
 			var plane = new Plane(normal, -Vector3.Dot(normal, poly[0]));
 
 			if (plane.Normal.Y < 0)
+			{
 				plane.Normal *= -1.0f;
+				plane.D *= -1.0f;
+			}
 
 			return ray.Intersects(plane);
 		}
