@@ -74,6 +74,7 @@ namespace Vulpine.Graphics
 
         public static void SetViewport(Rectangle view)
         {
+            viewport = Device.Viewport;
             viewport.X = view.X;
             viewport.Y = view.Y;
             viewport.Width = view.Width;
