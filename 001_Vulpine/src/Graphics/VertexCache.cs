@@ -1,5 +1,6 @@
 namespace Vulpine.Graphics
 {
+    using System;
     using System.Collections.Generic;
     using Microsoft.Xna.Framework;
     using Microsoft.Xna.Framework.Graphics;
@@ -108,8 +109,8 @@ namespace Vulpine.Graphics
             {
                 Flush();
             }
-            // CopyTo copies the whole array, which must fit in the space from vertexCount on.
-            vertices.CopyTo(vertexData, vertexCount);
+            // Only the first vertNum vertices are copied, into the space from vertexCount on.
+            Array.Copy(vertices, 0, vertexData, vertexCount, vertNum);
             for (int i = 0; i < indexNum; i++)
             {
                 // Batch indices are local and are offset by the vertices already stored, so index
@@ -163,7 +164,7 @@ namespace Vulpine.Graphics
             {
                 Flush();
             }
-            vertices.CopyTo(vertexData, vertexCount);
+            Array.Copy(vertices, 0, vertexData, vertexCount, vertNum);
             for (int i = 0; i < indexNum; i++)
             {
                 indexData[indexCount + i] = indices[i] + vertexCount;
