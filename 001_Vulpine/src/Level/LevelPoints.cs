@@ -166,7 +166,7 @@ namespace Vulpine.Level
             }
             // Reached if rounding leaves distance past every segment, or with fewer than two
             // points. An empty list throws here.
-            return Points[0];
+            return Points[Points.Count - 1];
         }
         public Vector3 NearestPoint(Vector3 pos)
         {
