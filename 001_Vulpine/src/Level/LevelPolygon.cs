@@ -193,6 +193,12 @@ namespace Vulpine.Level
             verts.Add(vertex);
             props.Add(new LevelVertexProperties());
             FinishResize(verts, props);
+            if (layer != null)
+            {
+                List<Vertex> layerVerts = new List<Vertex>(layer.Vertices);
+                layerVerts.Add(vertex);
+                layer.Vertices = layerVerts.ToArray();
+            }
         }
 
         public void RemoveVertex(int index)
