@@ -102,11 +102,10 @@ namespace Vulpine
 				return false;
 			}
 			
-			// Takes the first index of each line pair; the last slot stays zero, so the origin
-			// becomes an extra vertex in the loop.
+			// Takes the first index of each line pair; the loop closes the outline itself.
 			Vector3[]
-				vertices = new Vector3[polygon.LineIndices.Count / 2 + 1];
-			for (int i = 0; i < vertices.Length - 1; i++)
+				vertices = new Vector3[polygon.LineIndices.Count / 2];
+			for (int i = 0; i < vertices.Length; i++)
 			{
 				vertices[i] = polygon.Vertices[polygon.LineIndices[i * 2]].Position;
 			}
