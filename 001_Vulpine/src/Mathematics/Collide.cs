@@ -191,7 +191,7 @@ namespace Vulpine.Mathematics
 				{
 					return true;
 				}
-				else if ((hitPoint - tri.NearestPointOnLine(ray.Position)).Length() < offset)
+				else if ((hitPoint - tri.NearestPointOnLine(hitPoint)).Length() < offset)
 				{
 					return true;
 				}
@@ -240,8 +240,8 @@ namespace Vulpine.Mathematics
 		}
 
 		/// <summary>
-		/// Polygon stored as a triangle strip; odd steps are covered by pairs, i+1 must exist, so
-		/// an even-length array can read past the end.
+		/// Polygon stored as a triangle strip; odd steps are covered by pairs, and the pair's
+		/// first triangle is skipped when i+1 is past the end.
 		/// </summary>
 		public static bool RayPoly(Ray ray, Vector3[] poly)
 		{
@@ -262,7 +262,7 @@ namespace Vulpine.Mathematics
 				}
 				else
 				{
-					if (RayTriangle(ray, new Triangle(poly[i - 1], poly[i], poly[1 + i])))
+					if (i + 1 < size && RayTriangle(ray, new Triangle(poly[i - 1], poly[i], poly[1 + i])))
 					{
 						return true;
 					}
@@ -320,9 +320,8 @@ namespace Vulpine.Mathematics
 				t = Vector3.Dot(l, rV),
 				d2 = sR * sR - (l2 * l2 - t * t),
 				d = (float)(t - Math.Sqrt(d2));
-			// A negative d2 gives NaN, and NaN fails this test, so a miss can return NaN instead
-			// of null.
-			if (d < -sR)
+			// A negative d2 means the ray misses the sphere.
+			if (d2 < 0 || d < -sR)
 			{
 				result = null;
 			}
@@ -373,7 +372,7 @@ namespace Vulpine.Mathematics
 				}
 				else
 				{
-					if (CubeTriangleSimple(box, new Triangle(poly[i - 1], poly[i], poly[1 + i])))
+					if (i + 1 < size && CubeTriangleSimple(box, new Triangle(poly[i - 1], poly[i], poly[1 + i])))
 					{
 						return true;
 					}
