@@ -107,7 +107,7 @@ namespace Vulpine
         /// A single light color pairs with a black shadow.
         /// </summary>
         public Vertex(Vector3 position, Vector3 normal, Vector2 textureCoord, Color lightColor)
-            : this(position, normal, textureCoord, new ColorSet(lightColor, Microsoft.Xna.Framework.Graphics.Color.Black))
+            : this(position, normal, textureCoord, new ColorSet(Microsoft.Xna.Framework.Graphics.Color.Black, lightColor))
         {
         }
 
