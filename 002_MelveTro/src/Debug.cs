@@ -1122,6 +1122,8 @@ namespace MelveTro
 						attacker.Status.Sp = attacker.Status.Spirit;
 						attacker.Status.Hp = steal / 3f;
 					}
+					else
+						attacker.Status.Sp = steal;
 					
 					return;
 				}
