@@ -191,13 +191,13 @@ namespace MelveTro
 
 				if( attack.IsAnalogThrusted )
 				{
-					Vector2 axisInput = Vector2.TransformNormal( 
-						ent.Control.Analog.Axis, 
+					Vector3 axisInput = Vector3.TransformNormal( 
+						new Vector3( ent.Control.Analog.Axis.X, 0.0f, ent.Control.Analog.Axis.Y ), 
 						Matrix.CreateRotationY( MathHelper.ToRadians( ent.Yaw ) ) 
 					);
 					// Stick input is rotated by the character's yaw, so the push follows the
 					// camera-relative stick direction.
-					Vector3 axis = new Vector3( axisInput.X, 0.0f, axisInput.Y ) * attack.Thrust.X;
+					Vector3 axis = new Vector3( axisInput.X, 0.0f, axisInput.Z ) * attack.Thrust.X;
 
 					// Ensure the thrust goes in a desired direction, not backwards.
 					if( Vector3.Dot( axis, ent.Velocity ) < 0.0f || Vector3.Dot( axis, thrustForce ) < 0.0f )

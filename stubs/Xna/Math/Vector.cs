@@ -41,7 +41,6 @@ namespace Microsoft.Xna.Framework
         /// <summary>Distance between two points.</summary>
         public static float Distance(Vector2 a, Vector2 b) { return (a - b).Length(); }
         /// <summary>Transforms a direction by a matrix (translation ignored).</summary>
-        public static Vector2 TransformNormal(Vector2 normal, Matrix matrix) { return From(NVector2.TransformNormal(normal.N, matrix.N)); }
 
         /// <summary>Sum.</summary>
         public static Vector2 operator +(Vector2 a, Vector2 b) { return new Vector2(a.X + b.X, a.Y + b.Y); }
