@@ -1048,9 +1048,8 @@ namespace MelveTro
                 // value.
                 GameMechanics.FallCharacter(ent, ent.DamageManager.Damage);
             }
-            // Damage is applied after the fall and uses the character's existing subtraction type,
-            // not the pack's.
-            GameMechanics.ManuallyDamageCharacter(ent, ent.DamageManager.SubtractionType, instruction.DamagePack.Damage,
+            // Damage is applied after the fall and uses the pack's subtraction type.
+            GameMechanics.ManuallyDamageCharacter(ent, instruction.DamagePack.SubtractionType, instruction.DamagePack.Damage,
                 ent.DamageManager.IsBackHit, false, false);
         }
         public static void ActivateEventDamage(Character ent, EventInstruction instruction)

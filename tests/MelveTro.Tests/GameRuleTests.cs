@@ -165,6 +165,23 @@ namespace MelveTro.Tests
         }
 
         [Fact]
+        public void ScriptedHpOnlyBlow_TakesNothingFromSpAtZeroHp_WhateverTheLastHitWas()
+        {
+            // Haggard's assault punch as its event instruction carries it, after an ordinary hit.
+            Character ent = MakeFighter(StatSet.Felix);
+            ent.Status.Hp = 0f;
+            ent.DamageManager.SubtractionType = SubtractionType.Damage;
+            float sp = ent.Status.Sp;
+            var punch = new EventInstruction(0, 200);
+            punch.DamagePack = new DamagePack(null, DamageType.Attack, SubtractionType.HPOnly, 10f);
+
+            GameEvents.ActivateDamageFall(ent, punch);
+
+            Assert.Equal(sp, ent.Status.Sp);
+            Assert.Equal(SubtractionType.HPOnly, ent.DamageManager.SubtractionType);
+        }
+
+        [Fact]
         public void RingOut_CostsFallDamageOnce_AndReturnsThePlayerToItsFooting()
         {
             Data.IsManualTimeEnabled = true;
