@@ -741,14 +741,14 @@ namespace MelveTro
         }
 
         /// <summary>
-        /// The roll is checked against ranges that add up to 1090, but rolls only go up to 999. The
-        /// jump range, from 1040 to 1090, therefore never matches. Sub-ranges reuse the same roll
+        /// The roll is drawn over the whole span of the ranges, 0 to 1090, so every range, jump
+        /// included, can match. Sub-ranges reuse the same roll
         /// over 0–130, so a throw or technique roll also falls in the light-attack range. The
         /// technique checks come first.
         /// </summary>
         private static void SetAIAttack(Character ent, Character target)
         {
-            int roll = aiRand.Next(1000);
+            int roll;
             int rollMisc = aiRand.Next(1000);
 
             List<Range> ranges = new List<Range>();
@@ -762,6 +762,8 @@ namespace MelveTro
             Range retreatRange = AddToRange(ranges, 70f);
             Range specialRange = AddToRange(ranges, 100f);
             Range jumpRange = AddToRange(ranges, 50f);
+
+            roll = aiRand.Next((int)jumpRange.Max);
 
             Range throwRange = AddToRange(subRanges, 50f);
             Range techniqueRange = AddToRange(subRanges, 40f);
@@ -1642,7 +1644,10 @@ namespace MelveTro
 
                     if (c == targetNode)
                     {
-                        return openList[c.Index];
+                        Pathway targetPathway = openList[c.Index];
+                        targetPathway.MoveDistance = nodePathway.MoveDistance + (int)Vector3.Distance(nodePathway.Position, targetPathway.Position);
+
+                        return targetPathway;
                     }
                 }
 
@@ -1650,8 +1655,8 @@ namespace MelveTro
 
                 // newDist is the distance already travelled plus this step. For example, if the
                 // parent has travelled 300 and the step is 120, newDist is 420. It is computed
-                // from curr.Parent, which is still the old parent when curr already existed.
-                int newDist = curr.Parent.MoveDistance + (int)Vector3.Distance(nodePathway.Position, curr.Position);
+                // from nodePathway, the node being closed.
+                int newDist = nodePathway.MoveDistance + (int)Vector3.Distance(nodePathway.Position, curr.Position);
                 int newDistTarget = (int)Vector3.Distance(curr.Position, targetPos);
 
                 // A known node is only re-parented when the new total is lower than its stored

@@ -10,10 +10,11 @@ using Character = Vulpine.Character.Character;
 namespace MelveTro.Tests
 {
     /// <summary>
-    /// The game's rules for hits, knock-downs, throws and falls, through the paths the game takes:
+    /// The game's rules for hits, knock-downs, throws, falls and CPU routes, through the paths the
+    /// game takes:
     /// a hit is recorded by GameMechanics.AttackEnemy and applied by the victim's next
     /// GameCharacter.UpdateCharacter; landings go through GameCharacter.UpdateHitGround; ring-outs
-    /// through GameLogic.UpdateGameState.
+    /// through GameLogic.UpdateGameState; routes through GameIntelligence.GetTargetPath.
     /// Runs in the "Network" collection, not beside it: the online tests' packet round trips also
     /// use GameManager.Players.
     /// </summary>
@@ -179,6 +180,29 @@ namespace MelveTro.Tests
 
             Assert.Equal(sp, ent.Status.Sp);
             Assert.Equal(SubtractionType.HPOnly, ent.DamageManager.SubtractionType);
+        }
+
+        [Fact]
+        public void RouteToAnotherNode_CountsTheDistanceTravelledToTheTarget()
+        {
+            // Three nodes 100 apart in a row, each a short line across the way.
+            var nodes = new PathNode[3];
+            for (int i = 0; i < nodes.Length; i++)
+            {
+                nodes[i] = new PathNode { Index = i };
+                nodes[i].AddLine(new Line(new Vector3(i * 100, 0, -10), new Vector3(i * 100, 0, 10)));
+                if (i > 0)
+                {
+                    nodes[i - 1].AddConnection(nodes[i], 0);
+                    nodes[i].AddConnection(nodes[i - 1], 0);
+                }
+            }
+            List<Pathway> route = null;
+
+            GameIntelligence.GetTargetPath(ref route, Vector3.Zero, nodes[0], new Vector3(200, 0, 0), nodes[2]);
+
+            Assert.Equal(new[] { nodes[1], nodes[2] }, route.ConvertAll(p => p.Node));
+            Assert.Equal(200, route[1].MoveDistance);
         }
 
         [Fact]
