@@ -577,9 +577,9 @@ namespace MelveTro
 
             if(attacker.IsFlatEntity && defender.IsFlatEntity)
             {
-                // projectionPointsA holds the defender's outline here; CollideParts then projects
-                // the attacker's parts into the same buffer.
-                isClashing = CollideParts(attacker, SetProjectionPoints(projectionPointsA, defender, Vector3.One));
+                // projectionPointsB holds the defender's outline here; CollideParts then projects
+                // the attacker's parts into projectionPointsA.
+                isClashing = CollideParts(attacker, SetProjectionPoints(projectionPointsB, defender, Vector3.One));
             }
             else
             {
