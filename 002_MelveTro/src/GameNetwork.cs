@@ -852,6 +852,8 @@ namespace MelveTro
 
             session.GamerJoined += GamerJoined;
             session.GamerLeft += GamerLeft;
+            session.GameEnded += GameEnded;
+            session.SessionEnded += SessionEnded;
             NetStatus = session != null ? "Created Session Succesfully" : "Failed to Create Session";
         }
         private static IAsyncResult joinResult;
