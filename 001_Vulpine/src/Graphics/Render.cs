@@ -643,7 +643,7 @@ namespace Vulpine.Graphics
 
         public static void DrawQuad(float x, float y, float w, float h, Texture2D tex, Color Light)
         {
-            DrawQuad(x, y, 0, w, h, tex, new ColorSet(Light, Color.Black));
+            DrawQuad(x, y, 0, w, h, tex, new ColorSet(Color.Black, Light));
         }
 
         public static void DrawQuad(float x, float y, float z, float w, float h, Texture2D tex, ColorSet color)
