@@ -6,8 +6,8 @@ using Xunit;
 namespace MelveTro.Tests
 {
     /// <summary>
-    /// The adventure jobs (jobs.md 1.1, 1.3 GameOverMenu, 3 Adventure), run from the main menu
-    /// through the built game: the trial as users start it, the full game through FullGame.dll.
+    /// The adventure jobs and the game-over menu, run from the main menu through the built game:
+    /// the trial as users start it, the full game through FullGame.dll.
     /// </summary>
     public class AdventureJobTests
     {

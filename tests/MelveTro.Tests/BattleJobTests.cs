@@ -3,8 +3,8 @@ using Xunit;
 namespace MelveTro.Tests
 {
     /// <summary>
-    /// The local battle jobs (jobs.md 1.2, 1.3, 2; jobs 11, 12, 15-23), run from the main menu
-    /// through the built game: the trial as users start it, the full options through FullGame.dll.
+    /// The local battle jobs, run from the main menu through the built game: the trial as users
+    /// start it, the full options through FullGame.dll.
     /// </summary>
     public class BattleJobTests
     {

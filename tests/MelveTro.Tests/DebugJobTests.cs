@@ -4,7 +4,7 @@ using Xunit;
 namespace MelveTro.Tests
 {
     /// <summary>
-    /// Debug mode (jobs.md 38-40), through the full-game test program started with "debug", which
+    /// Debug mode, through the full-game test program started with "debug", which
     /// sets Debug.IsDebugEnabled before the game's entry point runs.
     /// </summary>
     [Collection("Network")]

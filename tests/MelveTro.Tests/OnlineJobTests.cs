@@ -15,7 +15,7 @@ using Character = Vulpine.Character.Character;
 namespace MelveTro.Tests
 {
     /// <summary>
-    /// Online play (jobs.md 24-33): two full games on this machine, a host and a client, through
+    /// Online play: two full games on this machine, a host and a client, through
     /// the full-game test program.
     /// </summary>
     [Collection("Network")]

@@ -5,7 +5,7 @@ using Xunit;
 namespace MelveTro.Tests
 {
     /// <summary>
-    /// The main menu's jobs (jobs.md 1.1), through the game started as users start it (the trial).
+    /// The main menu's jobs, through the game started as users start it (the trial).
     /// The highlighted entry is read from the description line under the menu.
     /// </summary>
     public class StartJobTests

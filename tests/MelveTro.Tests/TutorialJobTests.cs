@@ -4,8 +4,7 @@ using Xunit;
 namespace MelveTro.Tests
 {
     /// <summary>
-    /// The Tutorial (jobs.md 13) and Minion mode (jobs.md 1.1, 2), through the game as users start
-    /// them.
+    /// The Tutorial and Minion mode, through the game as users start them.
     /// </summary>
     public class TutorialJobTests
     {
