@@ -25,7 +25,7 @@ namespace MelveTro
         /// </summary>
         public static void UpdateCharacterEnvironment(Vulpine.Character.Character ent, Vulpine.Level.Level level)
         {
-            bool lastInWayer = ent.InWater;
+            bool lastInWater = ent.InWater;
 
             Microsoft.Xna.Framework.Vector3 cpos = ent.Position;
 
@@ -43,7 +43,7 @@ namespace MelveTro
                 ent.CollidePack.IsFloating = true;
             }
 
-            if (ent.InWater != lastInWayer)
+            if (ent.InWater != lastInWater)
             {
                 if (Data.Positive(ent.Velocity.Y) > 3f)
                 {
@@ -83,7 +83,7 @@ namespace MelveTro
 
                             if (dDot > 0)
                             {
-                                bool da = false;
+                                bool inReach = false;
 
                                 per = Data.Percentage(Vector3.Distance(p, l.P1), l.Length);
                                 // The pole radius is interpolated between the two segment points
@@ -101,10 +101,10 @@ namespace MelveTro
                                         ent.Y = p.Y;
                                     }
 
-                                    da = true;
+                                    inReach = true;
                                 }
 
-                                if (da)
+                                if (inReach)
                                 {
                                     ent.ClimbMode = CharacterClimbMode.Pole;
                                     ent.SetState(CharacterState.Climb, CharacterMode.Controlled);
@@ -193,7 +193,6 @@ namespace MelveTro
 
             // Calculate matrices to be used for drawing
             Matrix euler;
-            euler = new Matrix();
             Vector3 off = Vector3.Zero;
             // The pivot is the bound center relative to the position, so pitch and yaw rotate the
             // model about its middle. When held, the rotation is about the position itself.
@@ -381,9 +380,7 @@ namespace MelveTro
             collisionPackage.Debug.ClearPack();
             collisionPackage.eRadius = eRadius;
 
-            Vector3 pos;
-            pos = origin;
-            collisionPackage.R3Position = pos;
+            collisionPackage.R3Position = origin;
             collisionPackage.R3Velocity = vel;
 
             // Dividing component-wise by eRadius maps the ellipsoid to a unit sphere. For example,
@@ -436,7 +433,7 @@ namespace MelveTro
         /// Vertices are in world units, but the bound is made from ellipsoid-space points, so
         /// BasePoint and its destination are scaled back by eRadius first.
         /// </summary>
-        private static void CheckColliisionWithWorld(CollisionPack pack, Scene scene)
+        private static void CheckCollisionWithWorld(CollisionPack pack, Scene scene)
         {
             Vertex[] verts;
 
@@ -520,7 +517,7 @@ namespace MelveTro
             collidePack.Velocity = vel;
             collidePack.FoundCollision = false;
 
-            CheckColliisionWithWorld(collidePack, scene);
+            CheckCollisionWithWorld(collidePack, scene);
 
             if (!collidePack.FoundCollision)
             {
@@ -608,8 +605,8 @@ namespace MelveTro
                 // frame.
                 if (!collidePack.gravityCheck || !gro)
                 {
-                    Vector3 naga = Vector3.Normalize(destinationPoint - collidePack.NearestIntersectionPoint);
-                    destinationPoint = destinationPoint + naga * CloseDistance;
+                    Vector3 awayFromContact = Vector3.Normalize(destinationPoint - collidePack.NearestIntersectionPoint);
+                    destinationPoint = destinationPoint + awayFromContact * CloseDistance;
                 }
 
                 if (!collidePack.IsPlaced)
@@ -744,11 +741,11 @@ namespace MelveTro
 
                     // A sphere already overlapping the triangle counts as a valid hit even when
                     // the contact point is far, so a penetrating start still gets pushed out.
-                    bool loux = Collide.SphereTriangle(origin, 1f - CloseDistance, tri);
+                    bool isOverlapping = Collide.SphereTriangle(origin, 1f - CloseDistance, tri);
                     
                     if (eDist <= velocity.Length())
                     {
-                        bool validPoint = Vector3.Distance(nearestPoint, nip) < velocity.Length() || loux;
+                        bool validPoint = Vector3.Distance(nearestPoint, nip) < velocity.Length() || isOverlapping;
 
                         if (validPoint)
                         {
@@ -821,12 +818,12 @@ namespace MelveTro
             c.Center = ent.Position;
             // On the ground, the test box is lowered by the gap between the collision radius and
             // half the visual radius. Floor grooves then count as touching.
-            float tcv = ent.CollidePack.eRadius.Y - eInitialRadius.Y * 0.5f;
+            float grooveDrop = ent.CollidePack.eRadius.Y - eInitialRadius.Y * 0.5f;
 
             // This is for groove testing
             if (ent.OnGround)
             {
-                c.Y -= tcv;
+                c.Y -= grooveDrop;
             }
 
             Vector3 r3e = ent.Position / eInitialRadius;
@@ -958,18 +955,18 @@ namespace MelveTro
         private static void CheckTriangleWallClimb(Character ent, LevelPolygon poly, int triID)
         {
             if (ent.Status.HasFlyAbility) { return; }
-            TrianglePack cjx = new TrianglePack(poly, triID, ent.CollidePack.eRadius);
+            TrianglePack triPack = new TrianglePack(poly, triID, ent.CollidePack.eRadius);
             Vector3 point = ent.CollidePack.BasePoint;
-            Vector3 near = cjx.Triangle.NearestPoint(point);
-            float? dist = Collide.UnsegmentedLineSphere(new Ray(near, cjx.Triangle.GetNormal()), point, 1.1f);
+            Vector3 near = triPack.Triangle.NearestPoint(point);
+            float? dist = Collide.UnsegmentedLineSphere(new Ray(near, triPack.Triangle.GetNormal()), point, 1.1f);
             if (dist != null && dist.Value < 1.1f)
             {
                 CollisionPack pack = ent.CollidePack;
-                float zcv = (Vector3.One * 0.5f / ent.CollidePack.eRadius).Length();
+                float touchReach = (Vector3.One * 0.5f / ent.CollidePack.eRadius).Length();
                 bool touch = Collide.RayTriangleOffset(
                     new Ray(pack.BasePoint + Vector3.Up, Data.Normalize(ent.TargetMoveForce / pack.eRadius)),
-                    cjx.Triangle,
-                    zcv);
+                    triPack.Triangle,
+                    touchReach);
                 if (touch)
                 {
                     pack.SetClimbWall(poly, triID);
@@ -1106,11 +1103,11 @@ namespace MelveTro
 
                 Vector3 eCenter = moveBound.Center;
                 Vector3 eOriginal = moveBound.Size / 2f;
-                bool entIsFalling = ent.State == CharacterState.Climb;
+                bool entIsClimbing = ent.State == CharacterState.Climb;
 
                 foreach (LevelPolygon poly in scene.GetPotentialColliders(colliders, moveBound, false, false))
                 {
-                    if (!entIsFalling || !poly.IsInvisible)
+                    if (!entIsClimbing || !poly.IsInvisible)
                     {
                         if (!poly.IsGroupedWithEntity && Collide.SphereTriangle((eCenter) / eOriginal,
                             1f,
@@ -1208,7 +1205,7 @@ namespace MelveTro
         public static void SetSpecialData(Entity ent, Vulpine.Entity.Scene scene, Vector3 eRadius, Vector3 lastVel, Vector3 lastTrueVel)
         {
             bool entIsChar = ent.CollidePack.Entity.GetType() == typeof(Character);
-            Character ch = entIsChar ? (Character)(object)ent : null;
+            Character ch = entIsChar ? (Character)ent : null;
 
             CollisionPack entPack = ent.CollidePack;
             ent.CollidePack.Reset();
@@ -1236,12 +1233,10 @@ namespace MelveTro
             float? wallDist = null;
             float? groundDist = null;
 
-            float EDW = 0.0f;
+            float nearestLatchDistance = 0.0f;
 
-            LevelPolygon poly;
-            foreach (LevelPolygon rpoly in scene.GetPotentialColliders(colliders, move, true, false))
+            foreach (LevelPolygon poly in scene.GetPotentialColliders(colliders, move, true, false))
             {
-                poly = rpoly;
                 Vertex[] verts = poly.Vertices;
                 bool isGrouped = poly.IsGroupedWithEntity;
 
@@ -1271,7 +1266,7 @@ namespace MelveTro
 
                             if (entIsPrimedForGrab)
                             {
-                                CheckPolygonLedgeLatch(ch.CollidePack, poly, ref EDW);
+                                CheckPolygonLedgeLatch(ch.CollidePack, poly, ref nearestLatchDistance);
                             }
                         }
 
