@@ -70,7 +70,7 @@ namespace MelveTro
 
             // Walking or retreating always steers. Other modes steer only when the caller forces
             // it.
-            bool isDirection_ = ent.Mode == CharacterMode.Walk || ent.DamageManager.IsRetreating
+            bool canSteer = ent.Mode == CharacterMode.Walk || ent.DamageManager.IsRetreating
                 ? true
                 : forceDirection;
 
@@ -78,11 +78,11 @@ namespace MelveTro
             {
                 // Climbing drives position through the wall/pole routines, so stick steering is
                 // turned off here.
-                isDirection_ = false;
+                canSteer = false;
             }
 
             //空中操作
-            if (isDirection_ ||
+            if (canSteer ||
                 (
                 ent.Mode == CharacterMode.Run && ent.InAir &&
                 ent.AttackManager.Attack.IsAnalogThrusted
@@ -131,7 +131,7 @@ namespace MelveTro
                 Vector3 targetForce = Vector3.TransformNormal(force, Matrix.CreateRotationY(MathHelper.ToRadians(ent.Yaw)));
                 ent.TargetMoveForce = targetForce;
 
-                bool updateDirection = isDirection_;
+                bool updateDirection = canSteer;
 
                 // Airborne characters keep their facing unless flying.
                 if (!ent.OnGround && !ent.IsFlying)
@@ -593,7 +593,7 @@ namespace MelveTro
                     // The work is done in ellipsoid space (divided by eRadius), where the
                     // character is a unit sphere.
                     Triangle collideET = (t / e);
-                    bool detectGround = false;
+                    bool isMoving = false;
                     bool isBaseAnimation = false;
                     Vector3 lPos = ent.Position / e;
 
@@ -632,8 +632,7 @@ namespace MelveTro
                         force.Z *= -1;
 
                         s += force;
-                        // detectGround is reused here to mean "moving this frame".
-                        detectGround = force != Vector3.Zero;
+                        isMoving = force != Vector3.Zero;
 
                     }
 
@@ -649,7 +648,7 @@ namespace MelveTro
                     
                     ent.Turn = true;
 
-                    if (detectGround)
+                    if (isMoving)
                     {
                         // Facing follows the horizontal stick while moving.
                         if(ent.Control.Analog.X < 0 != (ent.Direct == Direct.Left))
@@ -856,34 +855,34 @@ namespace MelveTro
 
             dot = Vector3.Dot(ent.TargetMoveForce, flatDirection);
 
-            Vector3? force_ = null;
+            Vector3? railDirection = null;
 
             // Stick input mostly along the rail (> 0.5), or along the adjacent segment near its
             // joint, pushes along the rail. Otherwise the move force is zeroed.
             if (dot > 0.5f || (dotP2 > 0.5f) && reachedSlopeLeft != false)
             {
-                force_ = flatDirection;
+                railDirection = flatDirection;
             }
             else if (dot < -0.5f || (dotP < -0.5f) && reachedSlopeRight != false)
             {
-                force_ = -flatDirection;
+                railDirection = -flatDirection;
             }
 
             float moveForceLength = ent.TargetMoveForce.Length();
 
-            ent.TargetMoveForce = (force_ ?? Vector3.Zero) * moveForceLength;
+            ent.TargetMoveForce = (railDirection ?? Vector3.Zero) * moveForceLength;
 
-            if (force_ != null)
+            if (railDirection != null)
             {
 
                 // Horizontal speed is redirected along the rail, keeping the sign of the current
                 // motion.
-                if (Vector3.Dot( ent.Velocity, force_.Value) < 0 )
+                if (Vector3.Dot( ent.Velocity, railDirection.Value) < 0 )
                 {
-                    force_ = -force_;
+                    railDirection = -railDirection;
                 }
 
-                Vector3 hVec = force_.Value * ent.VelocityHorizontal.Length();
+                Vector3 hVec = railDirection.Value * ent.VelocityHorizontal.Length();
 
                 ent.Velocity = new Vector3(hVec.X, ent.Velocity.Y, hVec.Z);
             }
@@ -911,8 +910,8 @@ namespace MelveTro
             }
 
             // These are camera axes flattened to the ground plane.
-            Vector3 na = Data.Normalize(GameCamera.Camera.Forward * new Vector3(1f, 0f, 1f));
-            Vector3 nz = Data.Normalize(GameCamera.Camera.Right * new Vector3(1f, 0f, 1f));
+            Vector3 flatForward = Data.Normalize(GameCamera.Camera.Forward * new Vector3(1f, 0f, 1f));
+            Vector3 flatRight = Data.Normalize(GameCamera.Camera.Right * new Vector3(1f, 0f, 1f));
             ent.IsLatched = true;
 
             // Letting go happens on reaching ground while holding down, or on pressing down while
@@ -1073,7 +1072,7 @@ namespace MelveTro
                 }
             }
 
-            Vector3 adjustedDirection = Data.Normalize(Vector3.Cross(na, unitVector));
+            Vector3 adjustedDirection = Data.Normalize(Vector3.Cross(flatForward, unitVector));
 
             Vector3 testDir = adjustedDirection * (ent.IsDirectLeft ? -1 : 1);
 
@@ -1094,30 +1093,30 @@ namespace MelveTro
 
             Vector3 pivot = Vector3.Zero;
             // The offset from the rail is the interpolated point radius minus 15.
-            float pay = MathHelper.Lerp(rail.Points[targetRailIndex].Radius, rail.Points[targetRailIndex + 1].Radius, ent.CollidePack.ClimbRailPercent) - 15;
+            float railOffset = MathHelper.Lerp(rail.Points[targetRailIndex].Radius, rail.Points[targetRailIndex + 1].Radius, ent.CollidePack.ClimbRailPercent) - 15;
 
             ent.CollidePack.ClimbPoleDirection = Data.Target(ent.CollidePack.ClimbPoleDirection, testDir, 0.25f);
 
             if (isBar)
             {
-                pivot -= ent.CollidePack.ClimbPoleDirection * pay;
+                pivot -= ent.CollidePack.ClimbPoleDirection * railOffset;
                 ent.DrawOffset = Vector3.Up * 15f;
 
 
-                if (Vector3.Distance(ent.Position, worldPosition) >= pay + ent.CollidePack.eRadius.Length() + ent.DrawOffset.Length())
+                if (Vector3.Distance(ent.Position, worldPosition) >= railOffset + ent.CollidePack.eRadius.Length() + ent.DrawOffset.Length())
                 {
-                    pivot += Vector3.Cross(  adjustedDirection, unitVector) * pay * 2 * (ent.Turn ? 1 : -1);
+                    pivot += Vector3.Cross(  adjustedDirection, unitVector) * railOffset * 2 * (ent.Turn ? 1 : -1);
                     
                 }
             }
             else
             {
-                pivot -= ent.CollidePack.ClimbPoleDirection * pay;
+                pivot -= ent.CollidePack.ClimbPoleDirection * railOffset;
                 ent.DrawOffset = Data.Normalize(worldPosition2 - ent.Position) * ent.CollidePack.eRadius / 2;
 
-                if (Vector3.Distance(ent.Position, worldPosition) >= pay)
+                if (Vector3.Distance(ent.Position, worldPosition) >= railOffset)
                 {
-                    pivot += Vector3.Cross(adjustedDirection, unitVector) * pay * 2 * (ent.Turn ? 1 : -1);
+                    pivot += Vector3.Cross(adjustedDirection, unitVector) * railOffset * 2 * (ent.Turn ? 1 : -1);
                 }
             }
 
@@ -1143,21 +1142,21 @@ namespace MelveTro
                     // Otherwise the climber jumps off sideways, away from the facing.
                     if (forward != 0f && Data.Positive(forward) > 0.5f)
                     {
-                        worldDirection = ent.Control.Analog.Axis.Y < 0 ? -na : na;
+                        worldDirection = ent.Control.Analog.Axis.Y < 0 ? -flatForward : flatForward;
 
                         if(forward < 0 != ent.Turn)
                         {
                             ent.ChangeTurn();
                         }
 
-                        ent.CollidePack.VelocityAddition = (worldPosition + pay * worldDirection) - ent.Position;
+                        ent.CollidePack.VelocityAddition = (worldPosition + railOffset * worldDirection) - ent.Position;
                     }
                     else
                     {
-                        worldDirection = ent.IsDirectLeft ? nz : -nz;
+                        worldDirection = ent.IsDirectLeft ? flatRight : -flatRight;
                         ent.ChangeDirect();
 
-                        ent.CollidePack.VelocityAddition = (worldPosition + pay * worldDirection + ent.CollidePack.eRadius * worldDirection) - ent.Position;
+                        ent.CollidePack.VelocityAddition = (worldPosition + railOffset * worldDirection + ent.CollidePack.eRadius * worldDirection) - ent.Position;
                     }
 
 
@@ -1214,21 +1213,18 @@ namespace MelveTro
 
         private static bool GetBasicAttack(Character ent, bool isQueuing)
         {
-            Controller con = ent.Control;
-            return GetBasicAttack(con);
+            return GetBasicAttack(ent.Control);
         }
 
         private static bool GetStandardAttack(Character ent, bool isQueuing)
         {
-            Controller con = ent.Control;
-            return GetStandardAttack(con);
+            return GetStandardAttack(ent.Control);
         }
 
         
         private static bool GetStrongAttack(Character ent, bool isQueuing)
         {
-            Controller con = ent.Control;
-            return GetStrongAttack(con);
+            return GetStrongAttack(ent.Control);
         }
 
         #endregion
@@ -1294,7 +1290,7 @@ namespace MelveTro
                 return;
             }
 
-            bool isNotHolding = ent.IsHoldingWeapon;
+            bool isHoldingWeapon = ent.IsHoldingWeapon;
             bool isHolding = ent.IsHoldingCharacter;
 
             // B held under 0.35 s counts as preattacking, which slows movement and freezes facing.
@@ -1317,7 +1313,7 @@ namespace MelveTro
             {
                 GameCommand.CommandAttack(ent, ent.AttackManager.QueuedAttackID.Value);
             }
-            else if (isNotHolding)
+            else if (isHoldingWeapon)
             {
                 CheckStandardWeaponAttacks(ent, isAttackQueued);
             }
@@ -1405,12 +1401,12 @@ namespace MelveTro
 
         public static void ScanStandardTechniques(Character ent)
         {
-            bool isNotHolding = ent.IsHoldingWeapon;
+            bool isHoldingWeapon = ent.IsHoldingWeapon;
             bool isHolding = ent.IsHoldingCharacter;
             // Techniques are skipped while holding a weapon or a character.
-            bool isHolding_ = isNotHolding ? true : isHolding;
+            bool isHoldingAnything = isHoldingWeapon ? true : isHolding;
 
-            if (isHolding_)
+            if (isHoldingAnything)
             {
                 return;
             }
