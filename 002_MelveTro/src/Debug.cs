@@ -132,7 +132,7 @@ namespace MelveTro
 
 		#endregion
 
-		static List<Character> theCloser = new List<Character>(12);
+		static List<Character> closestCharacters = new List<Character>(12);
 
 		public static bool IsAnimationSmooth = false;
 		public static bool IsDebugEnabled = false;
@@ -604,9 +604,7 @@ namespace MelveTro
 			if (path.Count > 0)
 			foreach (Pathway destination in path)
 			{
-				var position = destination.Position;
-				var newPost = new VertexPositionColor(position + offset, color);
-					vertices.Add(newPost);
+					vertices.Add(new VertexPositionColor(destination.Position + offset, color));
 			}
 			vertices.Add(new VertexPositionColor(target, Color.Orange));
 
@@ -620,7 +618,7 @@ namespace MelveTro
 			float resX = GameManager.GetScreenWidth();
 			// Text is laid out in a virtual space as wide as the screen width and 768 high, then
 			// scaled to fit the viewport.
-			ForegroundBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.BackToFront, SaveStateMode.SaveState, Matrix.CreateScale(Render.Device.Viewport.Width / resX, Render.Device.Viewport.Height / 768f, 1f));
+			ForegroundBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.BackToFront, SaveStateMode.SaveState, Matrix.CreateScale(Render.Device.Viewport.Width / resX, Render.Device.Viewport.Height / GameMenu.StandardHeight, 1f));
 
 			ForegroundBatch.DrawString(TextFont.DebugFont, string.Format("FPS: {0}\nPing: {1}ms", GameManager.FrameRate, GameNetwork.AveragePing.ToString()), new Vector2(resX / 2f, 0), Color.Cyan);
 
@@ -648,7 +646,7 @@ namespace MelveTro
 			string lastCheck;
 			
 			float screenDeviceX = GameManager.GetScreenWidth();
-			ForegroundBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.BackToFront, SaveStateMode.SaveState, Matrix.CreateScale(Render.Device.Viewport.Width / screenDeviceX, Render.Device.Viewport.Height / 768f, 1f));
+			ForegroundBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.BackToFront, SaveStateMode.SaveState, Matrix.CreateScale(Render.Device.Viewport.Width / screenDeviceX, Render.Device.Viewport.Height / GameMenu.StandardHeight, 1f));
 			
 				Color timeColor = Color.Cyan;
 				if (Data.IsTimePaused)
@@ -671,14 +669,14 @@ namespace MelveTro
 					StatusPack status = Player.Status;
 					ForegroundBatch.DrawString(font, string.Format("Speed Adjust: Light {0}/ Standard {1}/ Strong {2}", LightAttackSpeedAdjust, StandardAttackSpeedAdjust, StrongAttackSpeedAdjust), new Vector2(screenDeviceX - 300f, 400f), Color.OrangeRed);
 
-					Color c50 = Color.OrangeRed;
+					Color strikePowerColor = Color.OrangeRed;
 					if (Player.AttackManager.IsAttacking)
-						c50 = Color.Pink;
+						strikePowerColor = Color.Pink;
 
 					if (wiley.AttackManager.IsAttacking)
-						c50 = Color.Lime;
+						strikePowerColor = Color.Lime;
 
-					ForegroundBatch.DrawString(font, string.Format("[1] Strike Power {0}", status.AttackPower), new Vector2(screenDeviceX - 300f, 420), c50);
+					ForegroundBatch.DrawString(font, string.Format("[1] Strike Power {0}", status.AttackPower), new Vector2(screenDeviceX - 300f, 420), strikePowerColor);
 					ForegroundBatch.DrawString(font, string.Format("[2] Strike Speed {0}", status.AttackSpeed), new Vector2(screenDeviceX - 300f, 440f), Color.OrangeRed);
 					ForegroundBatch.DrawString(font, string.Format("[3] Agility {0}", status.Agility), new Vector2(screenDeviceX - 300f, 460f), Color.LightBlue);
 					ForegroundBatch.DrawString(font, string.Format("[4] Jumping {0}", status.JumpHeight), new Vector2(screenDeviceX - 300f, 480f), Color.LightBlue);
@@ -764,7 +762,7 @@ namespace MelveTro
 				
 				Render.BasicDrawLine(triangle.Center, triangle.Center + (normal * 50f), Color.Yellow);
 				
-				if (normal.Y > 0.7f)
+				if (GameCollision.GetIsFloor(normal))
 				{
 					Line[] lineList = new Line[3];
 					lineList[0] = new Line(triangle.P1, triangle.P2);
@@ -836,12 +834,12 @@ namespace MelveTro
 
 			DrawInsideNode(Player.Position);
 
-			GameIntelligence.SetClosestCharacter(theCloser, Player, GameManager.Player.Scene.Characters, false, true);
-			if (theCloser.Count > 0)
+			GameIntelligence.SetClosestCharacter(closestCharacters, Player, GameManager.Player.Scene.Characters, false, true);
+			if (closestCharacters.Count > 0)
 			{
 				List<Pathway> path = new List<Pathway>();
-				GameIntelligence.GetTargetPath(ref path, Player.Position, Player.CollidePack.CurrentPathNode, theCloser[0].Position, theCloser[0].CollidePack.CurrentPathNode, false);
-				DrawPath(path, Player.Position, theCloser[0].Position, Color.Lime, 20);
+				GameIntelligence.GetTargetPath(ref path, Player.Position, Player.CollidePack.CurrentPathNode, closestCharacters[0].Position, closestCharacters[0].CollidePack.CurrentPathNode, false);
+				DrawPath(path, Player.Position, closestCharacters[0].Position, Color.Lime, 20);
 			}
 
 			Render.BasicDrawLine(new Line(Player.Position, Player.Position + (Player.CollidePack.ClimbPoleDirection * 300f)), Color.SteelBlue);
@@ -895,7 +893,7 @@ namespace MelveTro
 			Render.Device.SamplerStates[0].AddressU = TextureAddressMode.Wrap;
 			Render.Device.SamplerStates[0].AddressV = TextureAddressMode.Wrap;
 
-			int cooridnates = (int)GameManager.GetScreenWidth() / 2;
+			int halfWidth = (int)GameManager.GetScreenWidth() / 2;
 			float points = 30f;
 
 			snowMove.X -= 0.01f;
@@ -921,10 +919,10 @@ namespace MelveTro
 				}
 
 				Vertex[] verts = new Vertex[4];
-				verts[0] = new Vertex(new Vector3(-cooridnates, -cooridnates, 0f), Vector3.Zero, new Vector2(0f, 0f) - move);
-				verts[1] = new Vertex(new Vector3(-cooridnates, +cooridnates, 0f), Vector3.Zero, new Vector2(0f, 1f * points) - move);
-				verts[2] = new Vertex(new Vector3(+cooridnates, -cooridnates, 0f), Vector3.Zero, new Vector2(1f * points, 0f) - move);
-				verts[3] = new Vertex(new Vector3(+cooridnates, +cooridnates, 0f), Vector3.Zero, new Vector2(1f * points, 1f * points) - move);
+				verts[0] = new Vertex(new Vector3(-halfWidth, -halfWidth, 0f), Vector3.Zero, new Vector2(0f, 0f) - move);
+				verts[1] = new Vertex(new Vector3(-halfWidth, +halfWidth, 0f), Vector3.Zero, new Vector2(0f, 1f * points) - move);
+				verts[2] = new Vertex(new Vector3(+halfWidth, -halfWidth, 0f), Vector3.Zero, new Vector2(1f * points, 0f) - move);
+				verts[3] = new Vertex(new Vector3(+halfWidth, +halfWidth, 0f), Vector3.Zero, new Vector2(1f * points, 1f * points) - move);
 
 				for (int j = 0; j < 4; j++)
 				{
