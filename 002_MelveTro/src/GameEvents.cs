@@ -267,8 +267,7 @@ namespace MelveTro
             enemyLines[0].ChangeDirection = (Vector3.Dot(GameCamera.Camera.Right, enemy.Position - ent.Position) > 0.0f != (enemy.IsDirectLeft));
             enemyLines[0].EventPath = linePathP;
             enemyLines[0].Executed += ActivateEventPath;
-            float duration2L = 500.0f;
-            enemyLines[1] = new EventInstruction(0, (int)duration2L);
+            enemyLines[1] = new EventInstruction(0, 500);
             enemyLines[1].AnimationInfo = new AnimationInfo("Shove", 0.3f, false);
             enemyLines[1].Sound = "Swipe";
             var enemyAct = new EventInstructionAct(EventInstructionActType.HardImpose, new Queue<EventInstruction>(enemyLines));
@@ -727,9 +726,7 @@ namespace MelveTro
                 ent.SetAnimation(animID, name, Main.Animations, true);
                 if (line.AnimationInfo.SpeedTimed != 0.0f)
                 {
-                    // The subtraction of t, which is 0, leaves the timed speed unchanged.
-                    float t = 0.0f;
-                    ent.AnimationManager.SetSpeedTimed(((line.AnimationInfo.SpeedTimed - t)));
+                    ent.AnimationManager.SetSpeedTimed(line.AnimationInfo.SpeedTimed);
                 }
                 ent.AnimationManager.FrozenEnd = !line.AnimationInfo.IsLooped;
             }
@@ -928,31 +925,31 @@ namespace MelveTro
             //Handle event latching
             if (ent.EventManager.EventLatchPoint != null)
             {
-                var evAct = ent.EventManager.EventLatchPoint;
-                bool isGrabbed = evAct.LatchStyle == LatchPointStyle.ObjectGrabbedRight;
-                if (evAct.LatchStyle == LatchPointStyle.ObjectGrabbed || isGrabbed)
+                var latch = ent.EventManager.EventLatchPoint;
+                bool isGrabbed = latch.LatchStyle == LatchPointStyle.ObjectGrabbedRight;
+                if (latch.LatchStyle == LatchPointStyle.ObjectGrabbed || isGrabbed)
                 {
-                    if (evAct.Reference != null)
+                    if (latch.Reference != null)
                     {
-                        var p = GameInteraction.GetGrabPosition(evAct.Reference as Character, isGrabbed);
-                        p += evAct.Offset;
+                        var p = GameInteraction.GetGrabPosition(latch.Reference as Character, isGrabbed);
+                        p += latch.Offset;
                         // The latch sets an additive velocity equal to the full gap to the target,
                         // snapping the character onto the grab point every frame.
                         ent.CollidePack.VelocityAddition = p - ent.Position;
                         ent.AnimationManager.ManualRoll = true;
-                        ent.Roll = evAct.Reference.Roll;
-                        if (evAct.Reference is Character)
+                        ent.Roll = latch.Reference.Roll;
+                        if (latch.Reference is Character)
                         {
-                            var enemy = evAct.Reference as Character;
+                            var enemy = latch.Reference as Character;
                             // The grabbed roll adds the holder's body angle, mirrored by facing,
                             // so the character tilts with the holder.
                             ent.Roll += (enemy.Body.Angle) * (enemy.IsDirectLeft ? -1 : 1);
                         }
                     }
                 }
-                else if (evAct.LatchStyle == LatchPointStyle.HardPosition)
+                else if (latch.LatchStyle == LatchPointStyle.HardPosition)
                 {
-                    ent.CollidePack.VelocityAddition = (evAct.Position + evAct.Offset) - ent.Position;
+                    ent.CollidePack.VelocityAddition = (latch.Position + latch.Offset) - ent.Position;
                 }
             }
             //Activate any move
