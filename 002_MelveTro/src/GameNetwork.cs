@@ -25,7 +25,7 @@ namespace MelveTro
         public static int LobbyLevelID = 0;
         public static LobbyHostRules LobbyRules = new LobbyHostRules();
         public static bool IsSignedInOnline = false;
-        private static int netTurn = 0;
+        private static int privateGamerSlots = 0;
         /// <summary>
         /// Passed as the gamer limit when CreateNetworkSession opens a session. CreateSession uses
         /// the lobby PlayerLimit instead.
@@ -287,7 +287,7 @@ namespace MelveTro
             Character clientChar = GameScene.Scenes[0].Characters[1];
             Vector3 oldserverpos = serverChar.Position;
             Vector3 oldclientpos = clientChar.Position;
-            Vector3 oldclientvel = serverChar.Velocity;
+            Vector3 oldServerVel = serverChar.Velocity;
 
             // Update all character data
             foreach (NetTurnCharacterData d in turn.CharacterData)
@@ -309,7 +309,7 @@ namespace MelveTro
                 Debug.FloatTestB = serverChar.Position;
                 Debug.ClientPositionDif = Vector3.Distance(serverChar.Position, oldserverpos);
                 Debug.ClientPositionDif2 = Vector3.Distance(clientChar.Position, oldclientpos);
-                Debug.ClientVelocityDif = Vector3.Distance(serverChar.Velocity, oldclientvel);
+                Debug.ClientVelocityDif = Vector3.Distance(serverChar.Velocity, oldServerVel);
             }
         }
 
@@ -626,7 +626,7 @@ namespace MelveTro
                                             sessionType,
                                             GetLocalNetworkGamers(),
                                             maxPlayers,
-                                            netTurn,
+                                            privateGamerSlots,
                                             null);
             
             
@@ -686,7 +686,7 @@ namespace MelveTro
             if (IsHost)
             {
                 // Begin counting the match
-                if (NetSession.RemoteGamers.Count == 1) GameMenu.OnlineMatchMenu.CountdownEndTime = Data.GetRealTime() + 60000;
+                if (NetSession.RemoteGamers.Count == 1) GameMenu.OnlineMatchMenu.CountdownEndTime = Data.GetRealTime() + GameMenu.OnlineMatchMenu.DefaultWaitTime;
 
 
                 // Give a new ID to the player
@@ -848,7 +848,7 @@ namespace MelveTro
             properties[(int)SessionProperty.Participants] = LobbyRules.Participants;
             properties[(int)SessionProperty.GamerLimit] = owngamerlimit;
 
-            session = NetworkSession.Create(SessionType, GetLocalNetworkGamers(), owngamerlimit, netTurn, properties);
+            session = NetworkSession.Create(SessionType, GetLocalNetworkGamers(), owngamerlimit, privateGamerSlots, properties);
 
             session.GamerJoined += GamerJoined;
             session.GamerLeft += GamerLeft;
@@ -929,8 +929,7 @@ namespace MelveTro
         }
         public static void SendMatchRules(MatchRules rules)
         {
-            PacketWriter pw = packetWriter;
-            GameNetworkData.WriteMatchRules(pw, rules);
+            GameNetworkData.WriteMatchRules(packetWriter, rules);
             SendData(packetWriter, SendDataOptions.Reliable);
         }
         public static void ReturnToLobby()
@@ -943,10 +942,10 @@ namespace MelveTro
         /// </summary>
         public static void ReturnToRoom(bool awards)
         {
-            GameMenu.OnlineMatchMenu.CountdownEndTime = Data.GetRealTime() + 60000;
+            GameMenu.OnlineMatchMenu.CountdownEndTime = Data.GetRealTime() + GameMenu.OnlineMatchMenu.DefaultWaitTime;
             if (awards)
             {
-                GameMenu.OnlineMatchMenu.CountdownEndTime += 30000;
+                GameMenu.OnlineMatchMenu.CountdownEndTime += GameMenu.AwardsMenu.DefaultAwardWait;
             }
 
             if (IsHost)
