@@ -885,8 +885,6 @@ namespace MelveTro
                     return;
                 textBoxText.Add(new Text(TextFont.CinemaFont, queuedStrings[index], new Vector2(box.X, rowY), ColorSet.Normal));
                 queuedStrings.RemoveAt(index);
-                index--;
-                index++;
                 row++;
             }
         }
