@@ -116,7 +116,7 @@ namespace MelveTro
             }
         }
 
-        private static bool PressedXButton = false;
+        private static bool PressedBButton = false;
 
         public enum SelectionMenuType { LobbyModeSelect, OnlineCharacterSelect, OnlineLevelSelect }
 
@@ -526,7 +526,7 @@ namespace MelveTro
 
             bool pressStartButton = false;
             bool pressXButton = false;
-            PressedXButton = false;
+            PressedBButton = false;
 
             lastMenuSelectionID = menuSelectionID;
 
@@ -568,16 +568,15 @@ namespace MelveTro
                                 GameManager.SetMainPlayer((PlayerIndex)i);
                             }
                         }
-                        // The X button is turned into the cancel flag below, while the B button is
-                        // reported through PressedXButton. Screens that read PressedXButton
-                        // therefore react to B.
+                        // The X button is turned into the cancel flag below; the B button is
+                        // reported through PressedBButton.
                         if (c.X.Pressed )
                         {
                             pressXButton = true;
                         }
                         if (c.B.Pressed)
                         {
-                            PressedXButton = true;
+                            PressedBButton = true;
                         }
                     }
 
@@ -646,7 +645,7 @@ namespace MelveTro
             InterfaceItem menuStatBar = new InterfaceItem(new Vector2(screenWidth + 2, 75), ColorSet.SolidBlack, (byte)barAlpha);
             // The same 75-unit bar is drawn twice: once touching the top edge at 768 and once at Y
             // -1 along the bottom.
-            menuStatBar.Position = new Vector2(-1, 768 - menuStatBar.Height + 1);
+            menuStatBar.Position = new Vector2(-1, StandardHeight - menuStatBar.Height + 1);
             Render.DrawInterface(menuStatBar, Main.InterfaceTextures["StatBar"]);
             menuStatBar.Y = -1;
             Render.DrawInterface(menuStatBar, Main.InterfaceTextures["StatBar"]);
@@ -702,7 +701,7 @@ namespace MelveTro
         }
         public static void DrawMenu()
         {
-            float screenWidth = 768 * Render.Device.Viewport.AspectRatio;
+            float screenWidth = StandardHeight * Render.Device.Viewport.AspectRatio;
 
             DrawMenuLevel();
 
@@ -712,7 +711,7 @@ namespace MelveTro
             // The interface uses a virtual screen 768 units high with Y growing upward, and its
             // width follows the aspect ratio. At 16:9 the width is about 1365. This is why layouts
             // step downward with "nextY -= height".
-            Render.SetProjection(Matrix.CreateOrthographicOffCenter(0, screenWidth, 0, 768, 1, -1));
+            Render.SetProjection(Matrix.CreateOrthographicOffCenter(0, screenWidth, 0, StandardHeight, 1, -1));
             Render.SetMode(VertexMode.Default);
 
             // Depth testing and lighting are switched off so that 2D quads and text drawn after
@@ -753,7 +752,7 @@ namespace MelveTro
             }
             Render.EndVulpineEffect();
 
-            Render.BeginSpriteBatch(GameManager.SpriteBatch, new Vector2(screenWidth, 768));
+            Render.BeginSpriteBatch(GameManager.SpriteBatch, new Vector2(screenWidth, StandardHeight));
 
             foreach (MenuItem text in menuText)
             {
@@ -847,7 +846,7 @@ namespace MelveTro
             }
             void SetLayout()
             {
-                float screenWidth = 768 * Render.Device.Viewport.AspectRatio;
+                float screenWidth = StandardHeight * Render.Device.Viewport.AspectRatio;
                 int firstTextLineHeight = 350;
                 if (helpText.Count > 0)
                 {
@@ -968,7 +967,7 @@ namespace MelveTro
             }
             void SetLayout()
             {
-                float screenWidth = 768 * Render.Device.Viewport.AspectRatio;
+                float screenWidth = StandardHeight * Render.Device.Viewport.AspectRatio;
                 int firstTextLineHeight = 350;
 
                 int lastID = 0;
@@ -1111,7 +1110,7 @@ namespace MelveTro
             }
             void SetLayout()
             {
-                float screenWidth = 768 * Render.Device.Viewport.AspectRatio;
+                float screenWidth = StandardHeight * Render.Device.Viewport.AspectRatio;
                 int firstTextLineHeight = 450;
 
 
@@ -1197,7 +1196,7 @@ namespace MelveTro
             }
             void SetLayout()
             {
-                float screenWidth = 768 * Render.Device.Viewport.AspectRatio;
+                float screenWidth = StandardHeight * Render.Device.Viewport.AspectRatio;
                 int firstTextLineHeight = 350;
                 if (helpText.Count > 0)
                 {
@@ -1242,7 +1241,7 @@ namespace MelveTro
             }
             void SetLayout()
             {
-                float screenWidth = 768 * Render.Device.Viewport.AspectRatio;
+                float screenWidth = StandardHeight * Render.Device.Viewport.AspectRatio;
                 int firstTextLineHeight = 350;
                 if (helpText.Count > 0)
                 {
@@ -1277,7 +1276,7 @@ namespace MelveTro
             }
             void SetLayout()
             {
-                float screenWidth = 768 * Render.Device.Viewport.AspectRatio;
+                float screenWidth = StandardHeight * Render.Device.Viewport.AspectRatio;
                 int firstTextLineHeight = 350;
                 if (helpText.Count > 0)
                 {
@@ -1368,7 +1367,7 @@ namespace MelveTro
             }
             void SetLayout()
             {
-                float screenWidth = 768 * Render.Device.Viewport.AspectRatio;
+                float screenWidth = StandardHeight * Render.Device.Viewport.AspectRatio;
                 // Trial adds a sixth entry, so the list starts one line higher to keep it roughly
                 // centred.
                 int firstTextLineHeight = Guide.IsTrialMode ? 325 + (int)menuText[0].Text.Height : 325;
@@ -1409,10 +1408,9 @@ namespace MelveTro
                     StartMenu(MenuType.MainMenu, FadeSpeed.Instant);
                     return;
                 }
-                buttonText[1].IsVisible = menuSelectionID == 0;
-                // PressedXButton is set by the B button, so B toggles minion mode while Adventure
-                // is highlighted.
-                if (menuSelectionID == 0 && PressedXButton)
+                buttonText[1].IsVisible = menuSelectionID == adventureID;
+                // B toggles minion mode while Adventure is highlighted.
+                if (menuSelectionID == adventureID && PressedBButton)
                 {
                     GameSession.Adventure.IsMinionMode = !GameSession.Adventure.IsMinionMode;
                     UpdateAdventureText();
@@ -1557,7 +1555,7 @@ namespace MelveTro
 
                 titleString = "Online Lobby";
                 // The cursor starts on the first room row, not on Create.
-                menuSelectionID = 1;
+                menuSelectionID = matchListStartID;
                 menuText.Add(new Text(TextFont.FelixFont, "Create Match",
                     1f, new Vector2(screenWidth - horizontalBuffer, 668), Vector2.One, ColorSet.Normal));
 
@@ -1576,7 +1574,7 @@ namespace MelveTro
 
                 float lineHeight = menuText[0].Text.Height;
                 AlignMenuText(matchListStartID, menuText.Count - 1, new Vector2(horizontalBuffer, helpText[0].Text.Y - lineHeight - 10), new Vector2(0, -lineHeight));
-                for (int i = 1; i < menuText.Count; i++)
+                for (int i = matchListStartID; i < menuText.Count; i++)
                 {
                     InterfaceItem highlight = new InterfaceItem(ColorSet.SolidBlack, 180);
                     highlight.Size = new Vector2(screenWidth - horizontalBuffer * 2, lineHeight);
@@ -1601,8 +1599,8 @@ namespace MelveTro
                     MenuItem item = menuText[matchListStartID + i];
                     /* Represent empty line */
                     string rmIDString = "";
-                    string levelString = "";
-                    string modeString = "";
+                    string matchTypeString = "";
+                    string difficultyString = "";
                     string playerCountString = "";
                     string rmStateString = "";
                     // Row i shows room i + roomShift. Rows past the list end carry a null Tag,
@@ -1611,8 +1609,8 @@ namespace MelveTro
                     {
                         GameRoom rm = Rooms[i + roomShift];
                         rmIDString = string.Format("{0:000}", i + 1);
-                        levelString = ((GameNetwork.LobbyMatchType)rm.Rules.MatchType).ToString();
-                        modeString = ((GameDifficulty)rm.Rules.Difficulty).ToString();
+                        matchTypeString = ((GameNetwork.LobbyMatchType)rm.Rules.MatchType).ToString();
+                        difficultyString = ((GameDifficulty)rm.Rules.Difficulty).ToString();
                         playerCountString = string.Format("{0}/{1} ({2})", rm.PlayerCount, rm.Rules.PlayerLimit, rm.Rules.Participants);
                         rmStateString = rm.InSession ? "Playing" : "Waiting";
                         item.Tag = rm;
@@ -1627,8 +1625,8 @@ namespace MelveTro
                         }
                     }
                     item.Text.String = rmIDString;
-                    SetAssociatedText(item, 0, 200, levelString, item.Text.Color);
-                    SetAssociatedText(item, 1, 450, modeString, item.Text.Color);
+                    SetAssociatedText(item, 0, 200, matchTypeString, item.Text.Color);
+                    SetAssociatedText(item, 1, 450, difficultyString, item.Text.Color);
                     SetAssociatedText(item, 2, 620, playerCountString, item.Text.Color);
                     SetAssociatedText(item, 3, screenWidth - 180, rmStateString, item.Text.Color);
                 }
@@ -2132,7 +2130,7 @@ namespace MelveTro
 
             void SetLayout()
             {
-                float screenWidth = 768 * Render.Device.Viewport.AspectRatio;
+                float screenWidth = StandardHeight * Render.Device.Viewport.AspectRatio;
                 int firstTextLineHeight = 350;
 
                 int lastID = 0;
@@ -2205,7 +2203,7 @@ namespace MelveTro
 
             void SetLayout()
             {
-                float screenWidth = 768 * Render.Device.Viewport.AspectRatio;
+                float screenWidth = StandardHeight * Render.Device.Viewport.AspectRatio;
                 int firstTextLineHeight = 350;
 
                 int lastID = 0;
@@ -2277,7 +2275,7 @@ namespace MelveTro
 
             void SetLayout()
             {
-                float screenWidth = 768 * Render.Device.Viewport.AspectRatio;
+                float screenWidth = StandardHeight * Render.Device.Viewport.AspectRatio;
                 int firstTextLineHeight = 350;
 
                 int lastID = 0;
@@ -2469,7 +2467,7 @@ namespace MelveTro
             {
                 // Set Menu Text positions
                 float left = 80;
-                float screenWidth = 768 * Render.Device.Viewport.AspectRatio;
+                float screenWidth = StandardHeight * Render.Device.Viewport.AspectRatio;
                 float menuWidth = screenWidth - left * 2;
 
                 for (int i = 0; i < difficultyID; i++)
@@ -2849,7 +2847,7 @@ namespace MelveTro
                 //Update input presses if not held for another prompt
                 bool pressA = GameMenu.MenuController.A.Pressed;
                 bool pressStart = GameMenu.MenuController.Start.Pressed;
-                bool pressY = GameMenu.MenuController.L.Pressed;
+                bool pressL = GameMenu.MenuController.L.Pressed;
                 bool pressB = GameMenu.MenuController.B.Pressed;
                 int selectionValue = 0;
                 if (GameMenu.PressedLeft)
@@ -2992,7 +2990,7 @@ namespace MelveTro
                     GamePresentation.SetFade(FadeState.FadeOut, FadeSpeed.Normal);
                     targetMenu = MenuType.MainMenu;
                 }
-                else if (pressY && menuSelectionID >= playerID
+                else if (pressL && menuSelectionID >= playerID
                     && menuSelectionID <= playerIDEnd)
                 {
                     int playerIndex = menuSelectionID - playerID;
@@ -3131,7 +3129,7 @@ namespace MelveTro
 
             void SetLayout()
             {
-                float screenWidth = 768 * Render.Device.Viewport.AspectRatio;
+                float screenWidth = StandardHeight * Render.Device.Viewport.AspectRatio;
                 int firstTextLineHeight = 200;
 
                 int lastID = 0;
@@ -3264,7 +3262,7 @@ namespace MelveTro
                         totalDamageReceived += stats.Log.TotalDamageReceived;
                     }
                 }
-                int civilainStop;
+                int awardsEndTextIndex;
                 //**************Awards
                 {
 
@@ -3332,11 +3330,11 @@ namespace MelveTro
                     }
 
                     //Set Position
-                    civilainStop = helpText.Count - 1;
+                    awardsEndTextIndex = helpText.Count - 1;
                     // Award entries step downward from Y 650. Their values sit 25 units below each
                     // label and are drawn at 0.8 scale.
-                    AlignHelpText(0,civilainStop,new Vector2(leftBuffer, 650),new Vector2(0,-80 * charHeight));
-                    for (int i = 0; i <= civilainStop; i++)
+                    AlignHelpText(0,awardsEndTextIndex,new Vector2(leftBuffer, 650),new Vector2(0,-80 * charHeight));
+                    for (int i = 0; i <= awardsEndTextIndex; i++)
                     {
                         helpText[i].AssociatedText[0].Position = helpText[i].Text.Position + new Vector2(10, -25 * charHeight);
                         helpText[i].AssociatedText[0].Scale = .8f;
@@ -3360,8 +3358,8 @@ namespace MelveTro
                     helpText.Add(new Text(TextFont.FelixFont, "Accuracy", awardHeight, solidColor));
                     SetAssociatedText(helpText[helpText.Count - 1], 0, 0, string.Format("{0}%", (int)(user.Log.Accuracy * 100)), solidColor);
                     int statsEndTextIndex = helpText.Count - 1;
-                    AlignHelpText(civilainStop+1,statsEndTextIndex,new Vector2(awardsEnd,400),new Vector2(0,-40 * charHeight));
-                    for (int i = civilainStop + 1; i <= statsEndTextIndex; i++)
+                    AlignHelpText(awardsEndTextIndex+1,statsEndTextIndex,new Vector2(awardsEnd,400),new Vector2(0,-40 * charHeight));
+                    for (int i = awardsEndTextIndex + 1; i <= statsEndTextIndex; i++)
                     {
                         Text txt = helpText[i].AssociatedText[0];
                         txt.Position = new Vector2(awardsEnd + 200, helpText[i].Text.Y);
@@ -3518,7 +3516,7 @@ namespace MelveTro
             }
             void SetLayout()
             {
-                float screenWidth = 768 * Render.Device.Viewport.AspectRatio;
+                float screenWidth = StandardHeight * Render.Device.Viewport.AspectRatio;
                 int firstTextLineHeight = 450;
 
                 int lastID = 0;
