@@ -374,9 +374,9 @@ namespace MelveTro
                     {
                         haggard.AutomationManager.CommandObject = player;
 
-                        // Step 2 is Play. The boss intro fires once, after the title sequence and
-                        // once the player has landed.
-                        if (presentationStep == 2 && player.CollidePack.IsPlaced && !isEnemyIntroPlayed)
+                        // The boss intro fires once, after the title sequence and once the player
+                        // has landed.
+                        if (PresentationStep == AdventureStep.Play && player.CollidePack.IsPlaced && !isEnemyIntroPlayed)
                         {
                             if (player.IsCarrying)
                             {
@@ -1692,19 +1692,19 @@ namespace MelveTro
                 // enabled.
                 if (MatchRules.Mode == MatchMode.Conquest)
                 {
-                    bool isTeamBattle = true;
+                    bool allOnOneTeam = true;
                     int teamID = participants[0].MatchInfo.TeamID;
 
                     foreach (Character ent in participants.Values)
                     {
                         if (ent.MatchInfo.TeamID != teamID)
                         {
-                            isTeamBattle = false;
+                            allOnOneTeam = false;
                             break;
                         }
                     }
 
-                    if (isTeamBattle)
+                    if (allOnOneTeam)
                     {
                         Character king = null;
 
