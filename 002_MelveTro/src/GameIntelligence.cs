@@ -613,7 +613,7 @@ namespace MelveTro
 
         public static bool InAttackRange(Character ent, Character target)
         {
-            return InAttackRange(ent, target, 100f);
+            return InAttackRange(ent, target, defaultAttackDistance);
         }
 
         /// <summary>
@@ -627,9 +627,9 @@ namespace MelveTro
             {
                 Camera camera = GameCamera.Camera;
 
-                float deter2 = (camera.Right * (target.PositionDrawn - ent.PositionDrawn)).Length();
+                float acrossDistance = (camera.Right * (target.PositionDrawn - ent.PositionDrawn)).Length();
 
-                if (deter2 <= ent.CollidePack.eRadius.X + (target.CollidePack.eRadius.X) + range)
+                if (acrossDistance <= ent.CollidePack.eRadius.X + (target.CollidePack.eRadius.X) + range)
                 {
                     return true;
                 }
@@ -1066,7 +1066,7 @@ namespace MelveTro
 
                 // Moves the aim point 100 to the bot's own side of the target along the camera's
                 // left axis, so the bot stops beside the target rather than on it.
-                target2 += camera.Left * (Vector3.Dot(camera.Left, targetPosStart - ent.Position) < 0 ? defaultAttackDistance : -100);
+                target2 += camera.Left * (Vector3.Dot(camera.Left, targetPosStart - ent.Position) < 0 ? defaultAttackDistance : -defaultAttackDistance);
 
                 Vector3 vec = Normalize(target2 - ent.Position);
                 Vector3 vec2 = Normalize(targetPosStart - ent.Position);
@@ -1128,20 +1128,20 @@ namespace MelveTro
 
                 ent.AutomationManager.TargetFollowPosition = target2;
 
-                Vector3 ent2 = targetPosStart - ent.Position;
-                Vector2 vector3 = Normalize(new Vector2(ent2.X, ent2.Z));
+                Vector3 toTarget = targetPosStart - ent.Position;
+                Vector2 flatDirection = Normalize(new Vector2(toTarget.X, toTarget.Z));
 
-                float deter2 = (camera.Dir * (targetPosStart - ent.Position)).Length();
+                float depthDistance = (camera.Dir * (targetPosStart - ent.Position)).Length();
 
-                if (vector3 != Vector2.Zero)
+                if (flatDirection != Vector2.Zero)
                 {
-                    ent.AutomationManager.TargetDirection = (Vector2.Dot(vector3, new Vector2(camera.Right.X, camera.Right.Z)) > 0) ? Direct.Right : Direct.Left;
+                    ent.AutomationManager.TargetDirection = (Vector2.Dot(flatDirection, new Vector2(camera.Right.X, camera.Right.Z)) > 0) ? Direct.Right : Direct.Left;
 
                     // The depth facing is only set when the target is more than 50 away in depth.
                     // This keeps the bot from flipping when level with the target.
-                    if (deter2 > 50f)
+                    if (depthDistance > 50f)
                     {
-                        ent.AutomationManager.TargetTurn = Vector2.Dot(vector3, new Vector2(camera.Dir.X, camera.Dir.Z)) > 0;
+                        ent.AutomationManager.TargetTurn = Vector2.Dot(flatDirection, new Vector2(camera.Dir.X, camera.Dir.Z)) > 0;
                     }
                 }
             }
@@ -1407,7 +1407,7 @@ namespace MelveTro
         public static object FindBestTarget(Character ent, Scene scene)
         {
             object foundObject = ent.AutomationManager.CommandObject;
-            Character attacker = foundObject is Character ? foundObject as Character : null;
+            Character attacker = foundObject as Character;
             bool danger = false;
 
             attacker = FindBestPlayerTarget(ent, attacker, scene.Characters, out danger);
@@ -1589,9 +1589,6 @@ namespace MelveTro
 
                         pathOrder.Add(path);
 
-                        Vector3 pos = path.Position;
-                        path.Position = pos;
-
                         path = path.Parent;
                     }
 
@@ -1753,7 +1750,7 @@ namespace MelveTro
 
             if (isEventPending && IsCharacterEventReady(ent) && IsCharacterEventReady(c))
             {
-                float deter = Data.HorizontalDistance(c.Position - ent.Position);
+                float horizontalDistance = Data.HorizontalDistance(c.Position - ent.Position);
 
                 if (ent.Status.HpPercent < 0.70f)
                 {
@@ -1764,7 +1761,7 @@ namespace MelveTro
                     }
 
                     // A jump smash needs a horizontal gap from 200 to 1000.
-                    if (eventType == (int)BotEvent.JumpSmash && Data.InRange(deter, GameIntelligence.defaultAttackDistance * 2, GameIntelligence.defaultAttackDistance * 10))
+                    if (eventType == (int)BotEvent.JumpSmash && Data.InRange(horizontalDistance, GameIntelligence.defaultAttackDistance * 2, GameIntelligence.defaultAttackDistance * 10))
                     {
                         GameEvents.StartJumpSmashEvent(c, ent);
                         isEventPending = false;
