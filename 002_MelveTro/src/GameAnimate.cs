@@ -65,14 +65,14 @@ namespace MelveTro
             }
             else if (ent.Mode == CharacterMode.Struck)
             {
-                bool wasAboutToFaint = false;
+                bool isFreshHit = false;
 
                 // A hit less than 200 ms old shows the injure pose instead of the hurt pose; the
                 // flag also picks the airborne variant further down.
                 if (Data.ElapsedTime(ent.DamageManager.DamageTimeStamp) < 200)
                 {
                     newAnimationType = CharacterAnimation.InjureLeg;
-                    wasAboutToFaint = true;
+                    isFreshHit = true;
                 }
                 else
                 {
@@ -84,7 +84,7 @@ namespace MelveTro
                 // after it.
                 if (ent.InAir)
                 {
-                    newAnimationType = wasAboutToFaint ? CharacterAnimation.InjureJump : CharacterAnimation.FallJump;
+                    newAnimationType = isFreshHit ? CharacterAnimation.InjureJump : CharacterAnimation.FallJump;
                 }
             }
             else if (ent.Mode == CharacterMode.Faint)
@@ -660,10 +660,10 @@ namespace MelveTro
                 {
                     Data.TargetRotation(ref rollTarget, Data.GetLockedDegree(lockedAngle), true, GameManager.Delta * 2.5f);
 
-                    float elboRange = Data.GetOrientedDegree(ent.AnimationManager.MasterAngleTarget, rollTarget);
+                    float targetAngle = Data.GetOrientedDegree(ent.AnimationManager.MasterAngleTarget, rollTarget);
 
                     // The roll stays within 27 degrees either side of the master angle target.
-                    rollTarget = MathHelper.Clamp(rollTarget, (elboRange - 27.0f), (elboRange + 27.0f));
+                    rollTarget = MathHelper.Clamp(rollTarget, (targetAngle - 27.0f), (targetAngle + 27.0f));
 
                     ent.Roll = rollTarget;
                 }

@@ -149,16 +149,16 @@ namespace MelveTro
 			// Deal with holding objects while attacking.
 			if( ent.AttackManager.IsAttacking && !ent.AttackManager.IsInitiatingAttack )
 			{
-				Character holder = ent.HoldingObject as Character;
-				if( holder != null )
+				Character held = ent.HoldingObject as Character;
+				if( held != null )
 				{
 					// Character gets flopped over.
-					holder.IsFainted = true;
+					held.IsFainted = true;
 					// The held character counts as back-hit when it faces the direction opposite
 					// the attacker.
-					holder.DamageManager.IsBackHit = ( holder.Direct == ent.OppositeDirect );
+					held.DamageManager.IsBackHit = ( held.Direct == ent.OppositeDirect );
 
-					// Force a throw of the holder based on how he's facing the attacker.
+					// Force a throw of the held character based on how he's facing the attacker.
 					GameMechanics.ThrowObject( ent.HoldingObject, ent.OppositeDirect, new Vector3( 22.0f, 25.0f, 0.0f ) );
 				}
 			}

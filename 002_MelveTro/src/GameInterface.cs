@@ -22,9 +22,9 @@ namespace MelveTro
 
             var healthBarColors = new ColorSet((byte)125, (byte)115, (byte)80, (byte)200, (byte)184, (byte)140);
 
-            bool onlyTwoLocalPlayers = GameSession.Mode == GameMode.Battle && GameManager.Players.Count > 1;
+            bool hasSeveralLocalPlayers = GameSession.Mode == GameMode.Battle && GameManager.Players.Count > 1;
 
-            if (onlyTwoLocalPlayers)
+            if (hasSeveralLocalPlayers)
             {
                 float defaultGapWidth = GameManager.GetScreenWidth() - LEFT_EDGE_PIXEL - LEFT_EDGE_PIXEL;
                 edgePixel += (int)player.PlayerIndex * defaultGapWidth / 4;
@@ -37,7 +37,7 @@ namespace MelveTro
             float plateHeight = 55;
             float subPlateScale = 1;
 
-            if (onlyTwoLocalPlayers)
+            if (hasSeveralLocalPlayers)
             {
                 edgePixel += 7;
                 plateHeight = 55 * (GameManager.GetScreenWidth() / 1280F);

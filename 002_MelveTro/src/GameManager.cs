@@ -184,9 +184,7 @@ namespace MelveTro
 
             // The near plane of 500 and far plane of 1000000 match the large world scale; a
             // smaller near plane costs depth precision.
-            Matrix alpha = Matrix.CreatePerspectiveFieldOfView(fov, width / height, 500, 1000000f);
-
-            return alpha;
+            return Matrix.CreatePerspectiveFieldOfView(fov, width / height, 500, 1000000f);
         }
         public static void SetProjection()
         {

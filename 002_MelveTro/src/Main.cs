@@ -151,16 +151,16 @@ namespace MelveTro
             CharacterTextures.Texture.SetData<uint>(CharacterTextures.Data);
             CharacterTextures.Data = null;
 
-            DirectoryInfo dirInfE = new DirectoryInfo(Program.Game.Content.RootDirectory + "/Content/Images/Textures");
-            foreach (FileInfo file in dirInfE.GetFiles())
+            DirectoryInfo directory = new DirectoryInfo(Program.Game.Content.RootDirectory + "/Content/Images/Textures");
+            foreach (FileInfo file in directory.GetFiles())
                 AddTexture(file, Textures);
 
-            dirInfE = new DirectoryInfo(Program.Game.Content.RootDirectory + "/Content/Images/Objects");
-            foreach (FileInfo file in dirInfE.GetFiles())
+            directory = new DirectoryInfo(Program.Game.Content.RootDirectory + "/Content/Images/Objects");
+            foreach (FileInfo file in directory.GetFiles())
                 AddTexture(file, Textures);
 
-            dirInfE = new DirectoryInfo(Program.Game.Content.RootDirectory + "/Content/Images/Interface");
-            foreach (FileInfo file in dirInfE.GetFiles())
+            directory = new DirectoryInfo(Program.Game.Content.RootDirectory + "/Content/Images/Interface");
+            foreach (FileInfo file in directory.GetFiles())
                 AddTexture(file, InterfaceTextures);
 
             //Add Cinema Animations
@@ -198,20 +198,20 @@ namespace MelveTro
             FacialExpressions.Add(Vulpine.Theater.FacialExpression.Calm, Expression.CreateExpression(ExpressionType.Smile, ExpressionType.Smile, PupilDirect.Right, 0, 0));
             FacialExpressions.Add(Vulpine.Theater.FacialExpression.Happy, Expression.CreateExpression(ExpressionType.Glad, ExpressionType.Glad, PupilDirect.Right, 0, 0));
             FacialExpressions.Add(Vulpine.Theater.FacialExpression.Neutral, Expression.CreateExpression(ExpressionType.Frown, ExpressionType.Frown, PupilDirect.Right, 0, 0));
-            FacialExpressions.Add(Vulpine.Theater.FacialExpression.Angry, Expression.CreateExpression(ExpressionType.Smile, ExpressionType.Frown, PupilDirect.Right, 0, (float)1));
+            FacialExpressions.Add(Vulpine.Theater.FacialExpression.Angry, Expression.CreateExpression(ExpressionType.Smile, ExpressionType.Frown, PupilDirect.Right, 0, 1));
             FacialExpressions.Add(Vulpine.Theater.FacialExpression.Blank, Expression.CreateExpression(ExpressionType.Normal, ExpressionType.Normal, PupilDirect.Right, 0, 0));
-            FacialExpressions.Add(Vulpine.Theater.FacialExpression.FakeEmpathy, Expression.CreateExpression(ExpressionType.Smile, ExpressionType.Smile, PupilDirect.Right, (float)1, 0));
+            FacialExpressions.Add(Vulpine.Theater.FacialExpression.FakeEmpathy, Expression.CreateExpression(ExpressionType.Smile, ExpressionType.Smile, PupilDirect.Right, 1, 0));
             FacialExpressions.Add(Vulpine.Theater.FacialExpression.FakeShock, Expression.CreateExpression(ExpressionType.Glad, ExpressionType.Glad, PupilDirect.Right, (float)0.75, 0));
-            FacialExpressions.Add(Vulpine.Theater.FacialExpression.FakeHurt, Expression.CreateExpression(ExpressionType.Frown, ExpressionType.Frown, PupilDirect.Right, (float)1, 0));
+            FacialExpressions.Add(Vulpine.Theater.FacialExpression.FakeHurt, Expression.CreateExpression(ExpressionType.Frown, ExpressionType.Frown, PupilDirect.Right, 1, 0));
             FacialExpressions.Add(Vulpine.Theater.FacialExpression.FakeThreat, Expression.CreateExpression(ExpressionType.Glad, ExpressionType.Glad, PupilDirect.SlightLeft, (float)0.5, 0));
             FacialExpressions.Add(Vulpine.Theater.FacialExpression.Eyes, Expression.CreateExpression(ExpressionType.Normal, ExpressionType.Normal, PupilDirect.Right, 0, 0));
             FacialExpressions.Add(Vulpine.Theater.FacialExpression.SlightSmile, Expression.CreateExpression(ExpressionType.Smile, ExpressionType.Smile, PupilDirect.Right, 0, 0));
             FacialExpressions.Add(Vulpine.Theater.FacialExpression.Eyes_BrowLooking, Expression.CreateExpression(ExpressionType.Normal, ExpressionType.Frown, PupilDirect.SlightLeft, 0, 0));
             FacialExpressions.Add(Vulpine.Theater.FacialExpression.Grin, Expression.CreateExpression(ExpressionType.Glad, ExpressionType.Glad, PupilDirect.Right, 0, 0));
-            FacialExpressions.Add(Vulpine.Theater.FacialExpression.Teeth, Expression.CreateExpression(ExpressionType.Mad, ExpressionType.Mad, PupilDirect.Right, 0, (float)1));
+            FacialExpressions.Add(Vulpine.Theater.FacialExpression.Teeth, Expression.CreateExpression(ExpressionType.Mad, ExpressionType.Mad, PupilDirect.Right, 0, 1));
             FacialExpressions.Add(Vulpine.Theater.FacialExpression.WhiskerPull, Expression.CreateExpression(ExpressionType.Frown, ExpressionType.Frown, PupilDirect.Right, (float)0.5, 0));
             FacialExpressions.Add(Vulpine.Theater.FacialExpression.Reluctant, Expression.CreateExpression(ExpressionType.Sad, ExpressionType.Sad, PupilDirect.Right, (float)0.5, 0));
-            FacialExpressions.Add(Vulpine.Theater.FacialExpression.Yawn, Expression.CreateExpression(ExpressionType.Normal, ExpressionType.Normal, PupilDirect.Right, (float)1, (float)1));
+            FacialExpressions.Add(Vulpine.Theater.FacialExpression.Yawn, Expression.CreateExpression(ExpressionType.Normal, ExpressionType.Normal, PupilDirect.Right, 1, 1));
             FacialExpressions.Add(Vulpine.Theater.FacialExpression.AngryBrow, Expression.CreateExpression(ExpressionType.Mad, ExpressionType.Mad, PupilDirect.Right, 0, 0));
 
             // Mouth shapes are set after creation; a missing key here throws rather than adding an
@@ -234,11 +234,11 @@ namespace MelveTro
         /// </summary>
         public static void LoadAnimations(string FilePath)
         {
-            DirectoryInfo dirInfE = new DirectoryInfo(FilePath + "Animations");
-            foreach (FileInfo file in dirInfE.GetFiles("*.ani"))
+            DirectoryInfo directory = new DirectoryInfo(FilePath + "Animations");
+            foreach (FileInfo file in directory.GetFiles("*.ani"))
                 Animations.Add(file.Name.Remove(file.Name.Length - 4, 4), Vulpine.Animation.Animation.Load(file.FullName));
 
-            foreach (DirectoryInfo subDir in dirInfE.GetDirectories())
+            foreach (DirectoryInfo subDir in directory.GetDirectories())
                 foreach (FileInfo file in subDir.GetFiles("*.ani"))
                     {
                         string name = file.Name.Remove(file.Name.Length - 4, 4);
