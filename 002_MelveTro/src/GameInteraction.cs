@@ -448,10 +448,6 @@ namespace MelveTro
                 {
                     weapon = (Weapon)ent.HoldingObject;
                 }
-                else if (ent.IsHoldingCharacter)
-                {
-                    Character charEnemy = (Character)ent.HoldingObject;
-                }
 
                 // The bound is taken from the held object whether it is a weapon or a character.
                 Cube cube = GetZDistanceWeaponBound((Entity)ent.HoldingObject);
@@ -727,11 +723,9 @@ namespace MelveTro
                 entBound.Union(ZBox);
             }
             bool isHolding = ent.Mode == CharacterMode.Normal;
-            int count = 0;
             
             foreach(Character enemy in scene.Characters)
             {
-                count++;
                 if(ent == enemy ||
                    enemy.ControlType == ControlType.Disabled ||
                    enemy.IsDead)
@@ -909,10 +903,6 @@ namespace MelveTro
             holdee.IsLatched = true;
 
             Vector3 grabPos = GetGrabPosition(ent);
-
-            Vector3 nDir = new Vector3(ent.BoundDrawn.Center.X - grabPos.X,
-                                     0,
-                                     ent.Position.Z - grabPos.Z);
 
             // Assignment replaces any other velocity addition on the holdee, so it is pulled
             // exactly to the grab point each update.
