@@ -24,7 +24,7 @@ namespace MelveTro
             /// Y is the rate vertical velocity moves toward Force.Y; X and Z are horizontal
             /// steering rates.
             /// </summary>
-            public Vector3 Acceleration = new Vector3(.25f, 1.75f, .25f);
+            public Vector3 Acceleration = new Vector3(.25f, DefaultGravityAccel, .25f);
 
             public Vector3 TargetVelocity;
             public float TopMoveSpeed;

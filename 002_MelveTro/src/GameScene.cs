@@ -207,7 +207,7 @@ namespace MelveTro
             ent.IsDead = false;
             ent.IsFainted = false;
             ent.ResetState();
-            ent.AnimationManager.Animation = Main.Animations[ent.AnimationSet[1].Name];
+            ent.AnimationManager.Animation = Main.Animations[ent.AnimationSet[(int)CharacterAnimation.Stand].Name];
             ent.AnimationManager.FramePercent = 1;
             ent.DrawOffset = Vector3.Zero;
             ent.Log.DeathType = DeathType.None;

@@ -103,7 +103,7 @@ namespace MelveTro.Tests
         public void WelcomeAndClientSettings_ReachTheirFieldsOnTheOtherSide()
         {
             // The welcome packet as GameNetwork.SendWelcomePacket writes it: ID, time left, rules.
-            var rules = new GameRoomRules { PlayerLimit = 2, Participants = 3, Difficulty = 2, MatchType = 0 };
+            var rules = new GameRoomRules { PlayerLimit = 2, Participants = 3, Difficulty = (byte)GameDifficulty.Hard, MatchType = 0 };
             var writer = new PacketWriter();
             GameNetworkData.WriteMessageType(writer, DataMessageType.WelcomePacket);
             writer.Write((byte)3);
