@@ -176,7 +176,7 @@ namespace Vulpine
         /// <returns>A contained Vector3.</returns>
         public Vector3 NearestPoint(Vector3 p)
         {
-            Vector3 plane = Vector3.Zero;
+            Vector3 projected = Vector3.Zero;
             Vector3 result = Vector3.Zero;
 
             Vector3 normal = GetNormal();
@@ -188,15 +188,15 @@ namespace Vulpine
 
             // Projects p onto the plane along the normal, e.g. with normal (0,1,0) and p 5 above
             // the plane, Y drops by 5.
-            plane = p;
-            plane.X -= normal.X * planeDist;
-            plane.Y -= normal.Y * planeDist;
-            plane.Z -= normal.Z * planeDist;
+            projected = p;
+            projected.X -= normal.X * planeDist;
+            projected.Y -= normal.Y * planeDist;
+            projected.Z -= normal.Z * planeDist;
 
             // If the projection lands outside the triangle, the nearest point is on an edge
             // instead.
-            if (Collide.PointInTri(plane, this))
-                return plane;
+            if (Collide.PointInTri(projected, this))
+                return projected;
 
             return NearestPointOnLine(p);
         }

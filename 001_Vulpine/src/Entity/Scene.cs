@@ -240,7 +240,7 @@ namespace Vulpine.Entity
 		public PathNode GetPathNode(Vector3 position)
 		{
 			PathNode pathNode = null;
-			float closestNormal = 0.0f;
+			float closestDistance = 0.0f;
 
 			foreach (PathNode pn in PathNodes)
 			{
@@ -252,17 +252,17 @@ namespace Vulpine.Entity
 						{
 							if (MathGeo.InsideLineStrip(pn.Array, position))
 							{
-								var normal = RayIntersectingPolygon(new Ray(position, Vector3.Down), pn.PlaneNormal, pn.Array);
+								var distance = RayIntersectingPolygon(new Ray(position, Vector3.Down), pn.PlaneNormal, pn.Array);
 
 								// A null or zero distance means the downward ray missed the node's
 								// plane or starts on it, so the node is not taken.
-								if (normal != null && (normal > 0.0f))
+								if (distance != null && (distance > 0.0f))
 								{
-									var normalVal = Data.Positive(normal.Value);
+									var absDistance = Data.Positive(distance.Value);
 
-									if (pathNode == null || (normalVal < closestNormal))
+									if (pathNode == null || (absDistance < closestDistance))
 									{
-										closestNormal = normalVal;
+										closestDistance = absDistance;
 										pathNode = pn;
 									}
 								}
