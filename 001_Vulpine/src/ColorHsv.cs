@@ -131,7 +131,7 @@ namespace Vulpine
             if (max == 0)
                 s = 0;
             else
-                s = diff / (float)max;
+                s = diff / max;
 
             // Grays get hue 0, which also avoids dividing by a zero diff.
             if (s == 0)

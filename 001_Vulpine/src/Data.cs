@@ -152,7 +152,7 @@ namespace Vulpine
         {
             // Folds value into a triangle wave rising from 0 to 1 over duration and back to 0 over
             // the next duration. Example: duration 100, value 150 gives time 50 and 0.5.
-            float time = value % (float)(duration * 2);
+            float time = value % (duration * 2);
             if (time > duration)
                 time = (duration * 2) - (time);
             return Percentage(time, duration);

@@ -52,7 +52,7 @@ namespace Vulpine
 			{
 				Vector2
 					measure = ButtonText.Font.MeasureString(ButtonText.String);
-				ButtonText.Scale = Button.Size.Y / Math.Max(measure.Y, measure.X * 1.2f) * 1.0f;
+				ButtonText.Scale = Button.Size.Y / Math.Max(measure.Y, measure.X * 1.2f);
 				ButtonText.Position = Button.Center - ButtonText.Size / 2;
 			}
 

@@ -707,10 +707,9 @@ namespace Vulpine.Animation
                     {
                         Cube bound = l.Bound;
                         Vector3 point = new Vector3(bound.Center.X, l.Bound.Bottom, 0);
-                        float s = Breath;
                         // Breathing scales the body about its bottom centre, so the feet stay
                         // planted.
-                        l.ScaleLinked(s, point);
+                        l.ScaleLinked(Breath, point);
                         return;
                     }
                 }
@@ -765,14 +764,14 @@ namespace Vulpine.Animation
                 {
                     l.AnimationValue.X = GetAnimationValue(l.LastAnimationValue.X, NextExpression.InMouth[index]);
                     l.Expand(0, l.Frame[0].Height
-                        + l.rootLimb.Frame[0].Height * (float)l.AnimationValue.X * 0.4f
+                        + l.rootLimb.Frame[0].Height * l.AnimationValue.X * 0.4f
                         - l.Height, l.Bound.UpperPosition);
                 }
                 else if (function == Character.AttachFunc.Chin)
                 {
                     l.AnimationValue.X = GetAnimationValue(l.LastAnimationValue.X, NextExpression.InMouth[index]);
                     l.Expand(0, l.Frame[0].Height
-                        + (l.Frame[0].Height) * 0.05f* (float)l.AnimationValue.X
+                        + (l.Frame[0].Height) * 0.05f* l.AnimationValue.X
                         - l.Height, l.Bound.UpperPosition);
                 }
                 else if (function == Character.AttachFunc.Pupil)

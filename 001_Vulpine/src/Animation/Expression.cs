@@ -136,8 +136,8 @@ namespace Vulpine.Animation
 		{
 			for (int i = 0; i < indexes; i++)
 			{
-				writer.Write((float)Lid[i]);
-				writer.Write((float)InMouth[i]);
+				writer.Write(Lid[i]);
+				writer.Write(InMouth[i]);
 
 				writer.Write((int)Pupil[i]);
 				writer.Write((int)Brow[i]);

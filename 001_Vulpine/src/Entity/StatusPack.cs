@@ -208,13 +208,13 @@ namespace Vulpine.Entity
 			HpPercent
 		{
 			// Zero Health makes the result depend on how Data.Percentage handles division by zero.
-			get { return Data.Percentage((float)Hp, (float)Health); }
+			get { return Data.Percentage(Hp, Health); }
 		}
 
 		public float
 			SpPercent
 		{
-			get { return Data.Percentage((float)Sp, (float)Spirit); }
+			get { return Data.Percentage(Sp, Spirit); }
 		}
 	}
 }

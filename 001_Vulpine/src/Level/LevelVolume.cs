@@ -481,7 +481,7 @@ namespace Vulpine.Level
         /// </summary>
         public static LevelMesh CloneMesh(LevelMesh mesh)
         {
-            LevelMesh cloned = (LevelMesh)mesh.MemberClone();
+            LevelMesh cloned = mesh.MemberClone();
             cloned.Polygons = ClonePolygon(mesh.Polygons);
             foreach (LevelPolygon poly in cloned.Polygons)
             {

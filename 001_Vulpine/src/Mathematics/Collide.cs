@@ -147,7 +147,7 @@ namespace Vulpine.Mathematics
 				return false;
 			}
 
-			hitPoint = ray.Position + ray.Direction * (float)val.Value;
+			hitPoint = ray.Position + ray.Direction * val.Value;
 			return true;
 		}
 
@@ -499,7 +499,7 @@ namespace Vulpine.Mathematics
 			//return a null value
 			if (val != null && val < A.Length)
 			{
-				iPoint = A.P1 + direction * (float)val.Value;
+				iPoint = A.P1 + direction * val.Value;
 
 				// The thickness is an int, so fractional tolerances are not possible.
 				if (PointInSphere(iPoint, B.NearestPoint(iPoint), thickness))
