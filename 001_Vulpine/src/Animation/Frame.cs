@@ -80,7 +80,7 @@ namespace Vulpine.Animation
 			for (int i = 0; i < FunctionCount; i++)
 			{
 				Value[i] = new FrameData();
-				Value[i].Angle = new float[5];
+				Value[i].Angle = new float[FrameIndexes];
 			}
 		}
 
@@ -250,7 +250,7 @@ namespace Vulpine.Animation
 
 		public List<Frame> Frame = new List<Frame>();
 		/// <summary>
-		/// Not used in the code shown.
+		/// Not used.
 		/// </summary>
 		private SortedList<LimbFunc, List<int>> SubActive = new SortedList<LimbFunc, List<int>>();
 
@@ -296,7 +296,7 @@ namespace Vulpine.Animation
 				frame.Angle = MathHelper.Lerp(frame.Angle, copy.Angle, 0.5f);
 
 				for (int i = 0; i < frame.Value.Length; i++)
-					for (int t = 0; t < 5; t++)
+					for (int t = 0; t < Vulpine.Animation.Frame.FrameIndexes; t++)
 						frame.Value[i].Angle[t] = MathHelper.Lerp(frame.Value[i].Angle[t], copy.Value[i].Angle[t], 0.5f);
 			}
 
@@ -332,10 +332,7 @@ namespace Vulpine.Animation
 
 				foreach (int i in free)
 				{
-					Frame frame = Frame[i];
-					frame.PercentOfAnimation = balanced;
-
-					Frame[i] = frame;
+					Frame[i].PercentOfAnimation = balanced;
 				}
 			}
 		}

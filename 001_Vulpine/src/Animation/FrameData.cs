@@ -18,9 +18,9 @@ namespace Vulpine.Animation
 
 		public FrameData()
 		{
-			angle = new float[5];
-			reversed = new bool[5];
-			attacking = new bool[5];
+			angle = new float[Frame.FrameIndexes];
+			reversed = new bool[Frame.FrameIndexes];
+			attacking = new bool[Frame.FrameIndexes];
 		}
 		
 		public float[] Angle { get { return angle; } set { angle = value; } }
@@ -32,12 +32,12 @@ namespace Vulpine.Animation
 		private void InitReversed()
 		{
 			if (reversed == null)
-				reversed = new bool[5];
+				reversed = new bool[Frame.FrameIndexes];
 		}
 		private void InitAttacking()
 		{
 			if (attacking == null)
-				attacking = new bool[5];
+				attacking = new bool[Frame.FrameIndexes];
 		}
 		public bool GetReversed(int index)
 		{
@@ -68,7 +68,7 @@ namespace Vulpine.Animation
 		{
 			if (angle == null)
 			{
-				angle = new float[5];
+				angle = new float[Frame.FrameIndexes];
 				return 0.0f;
 			}
 
@@ -77,7 +77,7 @@ namespace Vulpine.Animation
 		public void SetAngle(int index, float value)
 		{
 			if (angle == null)
-				angle = new float[5];
+				angle = new float[Frame.FrameIndexes];
 
 			angle[index] = value;
 		}
@@ -88,7 +88,7 @@ namespace Vulpine.Animation
 		/// </summary>
 		public void Write(BinaryWriter writer)
 		{
-			for (int i = 0; i < 5; i++)
+			for (int i = 0; i < Frame.FrameIndexes; i++)
 			{
 				writer.Write(GetAngle(i));
 				writer.Write(GetReversed(i));
@@ -99,7 +99,7 @@ namespace Vulpine.Animation
 		{
 			var f = new FrameData();
 
-			for (int i = 0; i < 5; i++)
+			for (int i = 0; i < Frame.FrameIndexes; i++)
 			{
 				f.Angle[i] = reader.ReadSingle();
 				f.reversed[i] = reader.ReadBoolean();
