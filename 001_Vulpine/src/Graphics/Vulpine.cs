@@ -40,9 +40,9 @@ namespace Vulpine.Graphics
 
         public VertexCacheManager(int maxVerts, int maxIndices, int maxVertsBasic, int maxIndicesBasic)
         {
-            this.VertexGeneralCache = new List<VertexGeneralCache>(20);
-            this.VertexBasicCache = new List<VertexBasicCache>(20);
-            for (int i = 0; i < 20; i++)
+            this.VertexGeneralCache = new List<VertexGeneralCache>(MaxCache);
+            this.VertexBasicCache = new List<VertexBasicCache>(MaxCache);
+            for (int i = 0; i < MaxCache; i++)
             {
                 this.VertexGeneralCache.Add(new VertexGeneralCache(maxVerts, maxIndices, this));
                 this.VertexBasicCache.Add(new VertexBasicCache(maxVertsBasic, maxIndicesBasic, this));
@@ -538,7 +538,7 @@ namespace Vulpine.Input
             {
                 // Edge test: true only on the update the stick crosses past 0.6 in that direction,
                 // not while it stays there.
-                return this.Y < -0.6f && this.previousAxis.Y >= -0.6f;
+                return this.Y < -PressValue && this.previousAxis.Y >= -PressValue;
             }
         }
 
@@ -546,7 +546,7 @@ namespace Vulpine.Input
         {
             get
             {
-                return this.Y > 0.6f && this.previousAxis.Y <= 0.6f;
+                return this.Y > PressValue && this.previousAxis.Y <= PressValue;
             }
         }
 
@@ -554,7 +554,7 @@ namespace Vulpine.Input
         {
             get
             {
-                return this.X < -0.6f && this.previousAxis.X >= -0.6f;
+                return this.X < -PressValue && this.previousAxis.X >= -PressValue;
             }
         }
 
@@ -562,7 +562,7 @@ namespace Vulpine.Input
         {
             get
             {
-                return this.X > 0.6f && this.previousAxis.X <= 0.6f;
+                return this.X > PressValue && this.previousAxis.X <= PressValue;
             }
         }
 
@@ -648,9 +648,6 @@ namespace Vulpine.Input
 
         public int R;
 
-        /// <summary>
-        /// R is assigned twice; the value is the same either way.
-        /// </summary>
         public ButtonLayout(int a, int b, int x, int y, int l, int start, int z, int r)
         {
             this.A = a;
@@ -661,7 +658,6 @@ namespace Vulpine.Input
             this.R = r;
             this.Start = start;
             this.Z = z;
-            this.R = r;
         }
 
         public static ButtonLayout Default
@@ -811,8 +807,7 @@ namespace Vulpine.Input
                 return result;
             }
             GamePadState gState = GamePad.GetState(index, GamePadDeadZone.Circular);
-            Vector2 axis = Vector2.Zero;
-            axis = gState.ThumbSticks.Left;
+            Vector2 axis = gState.ThumbSticks.Left;
             // Values within ±0.2 on each axis are zeroed on top of the circular dead zone, so
             // slight drift does not count as movement.
             if (Data.InRange(axis.X, -0.2f, 0.2f))
