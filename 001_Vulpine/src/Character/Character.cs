@@ -106,7 +106,7 @@ namespace Vulpine.Character {
 		[ContentSerializerIgnore] internal List<List<Limb>> backDrawGroups = new List<List<Limb>>(new List<Limb>[Character.GroupCount]);
 		public List<List<int>> frontDrawGroupsIDs = new List<List<int>>(new List<int>[Character.GroupCount]);
 		public List<List<int>> backDrawGroupsIDs = new List<List<int>>(new List<int>[Character.GroupCount]);
-		List<int> buildOrder = new List<int>(10);
+		List<int> buildOrder = new List<int>(GroupCount);
 		List<Limb> buildDrawOrder = new List<Limb>(80);
 		List<Limb> stencilLimbs = new List<Limb>();
 		List<Limb> rootLimbs = new List<Limb>();
@@ -413,7 +413,7 @@ namespace Vulpine.Character {
 		}
 		/// <summary>
 		/// Rebuilds limb references from saved IDs and relinks root and pair limbs to this
-		/// instance's list; any limb missing from a group list is put into group 4.
+		/// instance's list; any limb missing from a group list is put into the Body group.
 		/// </summary>
 		public void FixDrawGroups() {
 			frontDrawGroups = new List<List<Limb>>(new List<Limb>[frontDrawGroupsIDs.Count]);
@@ -453,10 +453,10 @@ namespace Vulpine.Character {
 				if(Limbs[i].IsVertDead == null) Limbs[i].IsVertDead = new bool[4];
 				if(Limbs[i].IsVertSheared == null) Limbs[i].IsVertSheared = new bool[4];
 				if(!frontDrawOrder.Contains(Limbs[i])) {
-					frontDrawGroups[4].Add(Limbs[i]);
+					frontDrawGroups[(int)CharacterLayer.Body].Add(Limbs[i]);
 				}
 				if(!drawOrder.Contains(Limbs[i])) {
-					backDrawGroups[4].Add(Limbs[i]);
+					backDrawGroups[(int)CharacterLayer.Body].Add(Limbs[i]);
 				}
 			}
 		}
@@ -596,8 +596,7 @@ namespace Vulpine.Character {
 				TextureImage texImg = atlas == null ? null : Limbs[i].GetTextureImage(atlas);
 				for(int j = 0; j < Limbs[i].vert.Length; j++) {
 					int currentVertexInd = i * 4 + j;
-					ref Vertex currentVert = ref LocalVertList[currentVertexInd];
-					currentVert = Limbs[i].vert[j];
+					LocalVertList[currentVertexInd] = Limbs[i].vert[j];
 					LocalVertList[currentVertexInd].Shadow = Limbs[i].shadowColor;
 					LocalVertList[currentVertexInd].Alphaf = Limbs[i].Alphaf;
 					if(atlas != null) {
@@ -649,7 +648,7 @@ namespace Vulpine.Character {
 		/// <summary>
 		/// Shared scratch list for every instance, rebuilt on each SetArrangedDrawOrder call.
 		/// </summary>
-		static List<CharacterLayer> layers = new List<CharacterLayer>(10);
+		static List<CharacterLayer> layers = new List<CharacterLayer>(GroupCount);
 		void AddLayers(CharacterLayer l0, CharacterLayer l1, CharacterLayer l2, CharacterLayer l3, CharacterLayer l4, CharacterLayer l5, CharacterLayer l6, CharacterLayer l7, CharacterLayer l8, CharacterLayer l9) {
 			layers.Add(l0);
 			layers.Add(l1);

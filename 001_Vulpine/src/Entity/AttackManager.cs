@@ -85,9 +85,9 @@ namespace Vulpine.Entity
         {
             entity = rootEntity;
 
-            // Only limbs with LinkType 0 and a Body or None function can be hit.
+            // Only limbs of LinkType.Limb with a Body or None function can be hit.
             foreach (var limb in entity.Limbs)
-                if (limb.LinkType == 0)
+                if (limb.LinkType == LinkType.Limb)
                     if (limb.Function == LimbFunc.Body || limb.Function == LimbFunc.None)
                         VulnerableLimbs.Add(limb);
         }
