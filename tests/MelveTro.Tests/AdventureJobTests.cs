@@ -44,8 +44,13 @@ namespace MelveTro.Tests
         [Fact]
         public void TrialAdventure_ThroughTwoPortals_ReachesScene3_EndOfTrial_ThenMainMenu()
         {
-            // Scene1's portal leads to Scene2, Scene2's to Scene3, where the trial ends.
-            GameRun run = GameRun.Start(SkipIntro + "400\nRight 420\n100\nSpace\n400\n");
+            // Scene1's portal leads to Scene2, Scene2's to Scene3, where the trial ends. The
+            // enemies on the way are taken out of this run's copy: their random attacks could
+            // hold Felix back from the portals.
+            string folder = GameRun.NewFolder();
+            foreach (string scene in new[] { "Scene1", "Scene2" })
+                EditLevel(folder, scene, level => level["CharacterPositions"] = new JsonArray());
+            GameRun run = GameRun.Start(SkipIntro + "400\nRight 420\n100\nSpace\n400\n", folder: folder);
 
             int chapter = run.Find("Preliminary Tale | Into the Night");
             Assert.True(chapter >= 0, run.Screen + run.Errors);
