@@ -526,7 +526,7 @@ namespace MelveTro
                     ent.CollidePack.ClimbTriangle.Value.NearestPointOnLine(ent.Position);
 
 
-                    bool detectGround = true;
+                    bool noClimbWallFound = true;
                     float minDistance = 0;
 
                     foreach (var p in colliders)
@@ -554,7 +554,7 @@ namespace MelveTro
                                         // its triangle wins.
                                         if (result.Value <= (ent.CollidePack.eRadius * plane.Normal).Length() * 2)
                                         {
-                                            if (detectGround || result.Value < minDistance)
+                                            if (noClimbWallFound || result.Value < minDistance)
                                             {
                                                 if (Collide.PointInTri((ray.Position + ray.Direction * result.Value), tri))
                                                 {
@@ -562,7 +562,7 @@ namespace MelveTro
 
                                                     ent.CollidePack.SetClimbWall(p, i);
 
-                                                    detectGround = false;
+                                                    noClimbWallFound = false;
                                                 }
                                             }
                                         }
@@ -573,7 +573,7 @@ namespace MelveTro
                     }
 
                     // No climbable triangle in reach ends the climb.
-                    if(detectGround)
+                    if(noClimbWallFound)
                     {
                         GameCommand.ReleaseClimb(ent);
                         return;
