@@ -312,8 +312,8 @@ namespace MelveTro
 									{
 										// The split inserts the remaining piece right after edge d
 										// and shortens edge d to end at the shared point. Line
-										// appears to be a value type, since it is written back on
-										// line 302.
+										// appears to be a value type, since it is written back into
+										// the list below.
 										pathNodes[b].InsertLine(d + 1, new Line(bLine.P2, aLine.P1));
 										bLine.P2 = aLine.P1;
 									}
@@ -638,7 +638,7 @@ namespace MelveTro
 			SpriteFont font = TextFont.DebugFont;
 			Character wiley = (GameManager.InGame) ? GameManager.Player.Scene.GetCharacter(ExGuyID) : null;
 			// When the character ExGuyID is missing, the player takes its place so the lines below
-			// never read from null. The flashing color on line 653 marks this case.
+			// never read from null. A flashing color further down marks this case.
 			bool main = (wiley == null);
 			if (main)
 				wiley = Player;

@@ -249,8 +249,8 @@ namespace MelveTro
                 }
             }
 
-            // This overwrites the axis values written above, so the camera-distance changes at
-            // lines 196 and 201 do not last.
+            // This overwrites the axis values written above, so the camera-distance changes do
+            // not last.
             ent.Control.State.Axis = axis;
             Debug.AITargetPos = avoid;
 
