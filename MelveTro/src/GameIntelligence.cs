@@ -742,13 +742,11 @@ namespace MelveTro
 
         /// <summary>
         /// The roll is drawn over the whole span of the ranges, 0 to 1090, so every range, jump
-        /// included, can match. Sub-ranges reuse the same roll
-        /// over 0–130, so a throw or technique roll also falls in the light-attack range. The
-        /// technique checks come first.
+        /// included, can match. Sub-ranges reuse the same roll over 0–130, so a throw or technique
+        /// roll also falls in the light-attack range. The technique checks come first.
         /// </summary>
         private static void SetAIAttack(Character ent, Character target)
         {
-            int roll;
             int rollMisc = aiRand.Next(1000);
 
             List<Range> ranges = new List<Range>();
@@ -763,7 +761,7 @@ namespace MelveTro
             Range specialRange = AddToRange(ranges, 100f);
             Range jumpRange = AddToRange(ranges, 50f);
 
-            roll = aiRand.Next((int)jumpRange.Max);
+            int roll = aiRand.Next((int)jumpRange.Max);
 
             Range throwRange = AddToRange(subRanges, 50f);
             Range techniqueRange = AddToRange(subRanges, 40f);

@@ -114,7 +114,8 @@ namespace Vulpine
         }
 
         /// <summary>
-        /// Saturation is clamped to 0..1. The hue offset is added on the same 0..1 scale and wraps past 1.
+        /// Saturation is clamped to 0..1. The hue offset is added on the same 0..1 scale and wraps
+        /// past 1.
         /// </summary>
         public static ColorSet AddHueSat(ColorSet colorSet, float hue, float sat)
         {

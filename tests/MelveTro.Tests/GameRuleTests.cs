@@ -11,8 +11,7 @@ namespace MelveTro.Tests
 {
     /// <summary>
     /// The game's rules for hits, knock-downs, throws, falls and CPU routes, through the paths the
-    /// game takes:
-    /// a hit is recorded by GameMechanics.AttackEnemy and applied by the victim's next
+    /// game takes: a hit is recorded by GameMechanics.AttackEnemy and applied by the victim's next
     /// GameCharacter.UpdateCharacter; landings go through GameCharacter.UpdateHitGround; ring-outs
     /// through GameLogic.UpdateGameState; routes through GameIntelligence.GetTargetPath.
     /// Runs in the "Network" collection, not beside it: the online tests' packet round trips also
