@@ -523,9 +523,8 @@ namespace MelveTro
                         && mob.ControlType == ControlType.Null)
                     {
                         // It takes the first free visible bot after the current one, or wraps
-                        // around to the earliest one. Because of the newChar check, the first
-                        // match is always kept before a later one can replace it.
-                        if (a > characterIndex && newChar != null)
+                        // around to the earliest one.
+                        if (a > characterIndex)
                         {
                             newChar = mob;
                             break;

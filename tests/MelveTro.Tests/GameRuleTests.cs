@@ -10,10 +10,11 @@ using Character = Vulpine.Character.Character;
 namespace MelveTro.Tests
 {
     /// <summary>
-    /// The game's rules for hits, knock-downs, throws, falls and CPU routes, through the paths the
+    /// The game's rules for hits, knock-downs, throws, falls, CPU routes and minions, through the paths the
     /// game takes: a hit is recorded by GameMechanics.AttackEnemy and applied by the victim's next
     /// GameCharacter.UpdateCharacter; landings go through GameCharacter.UpdateHitGround; ring-outs
-    /// through GameLogic.UpdateGameState; routes through GameIntelligence.GetTargetPath.
+    /// through GameLogic.UpdateGameState; routes through GameIntelligence.GetTargetPath; a minion's
+    /// pick of a bot through GameSession.Adventure.SetMinion.
     /// Runs in the "Network" collection, not beside it: the online tests' packet round trips also
     /// use GameManager.Players.
     /// </summary>
@@ -202,6 +203,41 @@ namespace MelveTro.Tests
 
             Assert.Equal(new[] { nodes[1], nodes[2] }, route.ConvertAll(p => p.Node));
             Assert.Equal(200, route[1].MoveDistance);
+        }
+
+        [Fact]
+        public void MinionPressingY_TakesTheFirstFreeVisibleBot_ThenTheNextOne()
+        {
+            var scene = new Scene();
+            Character hero = MakeFighter(StatSet.Felix);
+            hero.Scene = scene;
+            hero.ControlType = ControlType.Player;
+            scene.Characters.Add(hero);
+            for (int i = 0; i < 3; i++)
+            {
+                Character bot = MakeFighter(StatSet.Felix);
+                bot.InFrustum = true;
+                bot.BotInfo.IsActivated = true;
+                bot.ControlType = ControlType.Null;
+                scene.Characters.Add(bot);
+            }
+            GameManager.Players.Clear();
+            GameManager.Players.Add(new Player(hero, PlayerIndex.One));
+            try
+            {
+                // As GameManager.AddPlayer parks a player who joins mid-game.
+                var minion = new Player(GameManager.VoidCharacter, PlayerIndex.Two);
+                GameSession.Adventure.SetMinion(minion);
+                Assert.Same(scene.Characters[1], minion.Character);
+
+                GameSession.Adventure.SetMinion(minion);
+                Assert.Same(scene.Characters[2], minion.Character);
+                Assert.Equal(ControlType.Null, scene.Characters[1].ControlType);
+            }
+            finally
+            {
+                GameManager.Players.Clear();
+            }
         }
 
         [Fact]
