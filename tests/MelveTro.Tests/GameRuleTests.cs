@@ -10,11 +10,12 @@ using Character = Vulpine.Character.Character;
 namespace MelveTro.Tests
 {
     /// <summary>
-    /// The game's rules for hits, knock-downs, throws, falls, CPU routes and minions, through the paths the
-    /// game takes: a hit is recorded by GameMechanics.AttackEnemy and applied by the victim's next
-    /// GameCharacter.UpdateCharacter; landings go through GameCharacter.UpdateHitGround; ring-outs
-    /// through GameLogic.UpdateGameState; routes through GameIntelligence.GetTargetPath; a minion's
-    /// pick of a bot through GameSession.Adventure.SetMinion.
+    /// The game's rules for hits, knock-downs, throws, falls, CPU routes and minions, through the
+    /// paths the game takes: a hit is recorded by GameMechanics.AttackEnemy and applied by the
+    /// victim's next GameCharacter.UpdateCharacter; landings go through
+    /// GameCharacter.UpdateHitGround; ring-outs through GameLogic.UpdateGameState; routes through
+    /// GameIntelligence.GetTargetPath; a minion's pick of a bot through
+    /// GameSession.Adventure.SetMinion.
     /// Runs in the "Network" collection, not beside it: the online tests' packet round trips also
     /// use GameManager.Players.
     /// </summary>
@@ -211,7 +212,6 @@ namespace MelveTro.Tests
             var scene = new Scene();
             Character hero = MakeFighter(StatSet.Felix);
             hero.Scene = scene;
-            hero.ControlType = ControlType.Player;
             scene.Characters.Add(hero);
             for (int i = 0; i < 3; i++)
             {
